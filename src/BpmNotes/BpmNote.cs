@@ -1,0 +1,25 @@
+using DTXEditor;
+using NoteModel;
+
+namespace BpmNotes;
+
+internal class BpmNote : Note
+{
+    private float 倍速数;
+
+    public BpmNote(uint tick, float bpm)
+    {
+        Channel = 2;
+        Tick = tick;
+        Span = 1;
+        倍速数 = bpm;
+        Kind = NoteKind.BPM;
+    }
+
+    public override void Apply(MainWindow p, int c1)
+    {
+        // Uses the same Tick*48/c1 scaling as positioned notes; a c1 of zero throws.
+        int num = (int)(Tick * 48) / c1;
+        p.主管理器.编辑模式管理.t配置BPM音符(num, 倍速数);
+    }
+}

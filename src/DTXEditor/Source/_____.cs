@@ -1,0 +1,71 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Microsoft.Win32;
+using System.Runtime.CompilerServices;
+using DTXEditor.Source.MIDI_Import;
+using Ookii.Dialogs.Wpf;
+
+
+namespace DTXEditor.Source
+{
+    /// <summary>
+    /// An ICommand around delegates. execute is required and null throws at construction. When
+    /// canExecute is absent, the command can always run.
+    /// </summary>
+    public class RelayCommand(Action execute, Func<bool> canExecute = null) : ICommand
+    {
+        private readonly Action _execute = execute ?? throw new ArgumentNullException(TextTable.TextLookup.UN0FMnElQI(unchecked(-(-266056911)) ^ 266055585));
+        private readonly Func<bool> _canExecute = canExecute;
+
+        /// <summary>
+        /// Forwards to CommandManager.RequerySuggested, so WPF re-queries CanExecute on its own
+        /// input-driven triggers and nothing here raises the event.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return _canExecute?.Invoke() ?? true;
+        }
+
+        public void Execute(object parameter)
+        {
+            _execute.Invoke();
+        }
+    }
+
+    //200512
+    //设置转速下拉菜单可选项目的数据结构
+    //参考
+    //https://learn.microsoft.com/zh-cn/dotnet/desktop/wpf/data/how-to-bind-all-members-of-an-object-to-the-controls-of-a-windows-presentation-foundation-form?view=netframeworkdesktop-4.8
+    public class NoteItem
+    {
+        private int _value;
+        private string _displayText;
+        public int Value
+        {
+            get => this._value;
+            set => this._value = value;
+        }
+        public string DisplayText
+        {
+            get => this._displayText;
+            set => this._displayText = value;
+        }
+
+        /// <summary>
+        /// Lets a ComboBox show DisplayText without an item template. It returns null when
+        /// DisplayText is unset.
+        /// </summary>
+        public override string ToString()
+        {
+            return DisplayText;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using DTXEditor;
+using NoteModel;
+
+namespace PositionedNotes;
+
+internal class PositionedNote : Note
+{
+    public PositionedNote(
+        uint tick,
+        int measure,
+        int value,
+        int extra
+    )
+    {
+        // Every positioned note goes to channel 2 with span 1; 净小节数 is given the same value as
+        // Value.
+        Kind = NoteKind.音符;
+        Channel = 2;
+        Tick = tick;
+        Span = 1;
+        伴奏 = false;
+
+        Value = value;
+        净小节数 = value;
+        Extra = extra;
+        this.Measure = measure;
+    }
+
+    public override void Apply(MainWindow p, int c1)
+    {
+        p.主管理器.谱面管理.配置或置换音符(
+                Channel,
+                (int)(Tick * 48) / c1,
+                Span,
+                0f,
+                伴奏
+            );
+    }
+}
