@@ -61,7 +61,7 @@ internal class ChunkParser
         FileBytes = File.ReadAllBytes(FilePath);
         // HasValidSignature is decided only from the first four bytes, compared as the dash-joined
         // hex text that FormatBytes produces.
-        HasValidSignature = (FormatBytes(FileBytes, 0, 4) == Lookup.UN0FMnElQI(982693805 ^ 971113337 ^ 57714544));
+        HasValidSignature = (FormatBytes(FileBytes, 0, 4) == Lookup.DecryptString(982693805 ^ 971113337 ^ 57714544));
 
         Sections = new List<MidiTrackReader>();
         Notes = new List<Note>();
@@ -94,7 +94,7 @@ internal class ChunkParser
         for (int i = 0; i < FileBytes.Length; i++)
         {
             // 如果没有与当前数据头匹配的数据头，则啥也不做。
-            if (FormatBytes(FileBytes, i, 4) != Lookup.UN0FMnElQI(unchecked(656376408 + -1961964564) ^ -1305584134))
+            if (FormatBytes(FileBytes, i, 4) != Lookup.DecryptString(unchecked(656376408 + -1961964564) ^ -1305584134))
                 continue;
 
             // 读取数据长度，长度超出文件剩余部分时不作为片段处理。
@@ -136,7 +136,7 @@ internal class ChunkParser
             if (i >= a.Length)
                 break;
             // 每次获取一个byte转成16进制字符串连起来最后用 - 进行拼接
-            str += a[i].ToString(Lookup.UN0FMnElQI(-610994509 ^ -610998933)) + Lookup.UN0FMnElQI(510230334 ^ 510229760);
+            str += a[i].ToString(Lookup.DecryptString(-610994509 ^ -610998933)) + Lookup.DecryptString(510230334 ^ 510229760);
         }
         if (str.Length == 0)
             return "";

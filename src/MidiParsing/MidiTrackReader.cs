@@ -70,7 +70,7 @@ namespace MidiParsing
                         this.Context.Notes.Add(new PositionedNotes.PositionedNote(tick, noteNumber, velocity, channel));
                         // The per-note-number tally counts only channels whose grid row has this
                         // cell set to true.
-                        if ((bool)this.Context.GridView.Rows[channel].Cells[ResourceStrings.Lookup.UN0FMnElQI(-1234296239 >> 4 ^ -77138391)].Value)
+                        if ((bool)this.Context.GridView.Rows[channel].Cells[ResourceStrings.Lookup.DecryptString(-1234296239 >> 4 ^ -77138391)].Value)
                         {
                             this.Context.ByteCounts[noteNumber]++;
                         }

@@ -52,6 +52,6 @@ internal abstract class Note
     /// </summary>
     public string PositionText()
     {
-        return Measure + Lookup.UN0FMnElQI(-1856653402 ^ -1856658362) + 净小节数;
+        return Measure + Lookup.DecryptString(-1856653402 ^ -1856658362) + 净小节数;
     }
 }

@@ -44,7 +44,7 @@ namespace Tmpyf77qJ54wZjOvSGm
         {
             if (this.redoAction == null)
             {
-                throw new Exception(ResourceStrings.Lookup.UN0FMnElQI(~479933673 ^ -479929412));
+                throw new Exception(ResourceStrings.Lookup.DecryptString(~479933673 ^ -479929412));
             }
             this.所有者ID = null;
             // Redo操作时的执行过程
@@ -58,7 +58,7 @@ namespace Tmpyf77qJ54wZjOvSGm
         {
             if (this.undoAction == null)
             {
-                throw new Exception(ResourceStrings.Lookup.UN0FMnElQI(-1646916107 ^ -1646912201));
+                throw new Exception(ResourceStrings.Lookup.DecryptString(-1646916107 ^ -1646912201));
             }
             this.所有者ID = null;
             // Undo操作时的执行过程

@@ -394,7 +394,7 @@ namespace DTXEditor.Source
 							Chip.复制自( 音符 );
 
 							CChipUndoRedo undoRedo = new CChipUndoRedo( delBar.小节编号0至3599, Chip );
-							this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.POS0IY7cwvwjbRDFSap<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.ChipDeleteUndo ), new DGRedoExecute<CChipUndoRedo>( this.ChipDeleteRedo ), undoRedo, undoRedo ) );
+							this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.ChipDeleteUndo ), new DGRedoExecute<CChipUndoRedo>( this.ChipDeleteRedo ), undoRedo, undoRedo ) );
 							//-----------------
 
 							if ( 音符.轨道编号0至 != 拍子トラック番号 ) {
@@ -458,7 +458,7 @@ namespace DTXEditor.Source
 				CC音符 Chip = new CC音符();
 				Chip.复制自( 自动生成音符 );
 				CChipUndoRedo undoRedo = new CChipUndoRedo( 配置小节.小节编号0至3599, Chip );
-				this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.POS0IY7cwvwjbRDFSap<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.t音符配置Undo ), new DGRedoExecute<CChipUndoRedo>( this.t音符配置Redo ), undoRedo, undoRedo ) );
+				this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.t音符配置Undo ), new DGRedoExecute<CChipUndoRedo>( this.t音符配置Redo ), undoRedo, undoRedo ) );
 				//-----------------
 
 				Int32 最大小節編号 = this.获取最大小节编号();
@@ -471,7 +471,7 @@ namespace DTXEditor.Source
 						// Dictionary keys always equal the measure's 小节编号0至3599, so the keys above
 						// the current maximum are free and Add will not throw.
 						this.小节字典.Add( i, new CC小节( i ) );
-						this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.POS0IY7cwvwjbRDFSap<int>( null, new DGUndoExecute<int>( this.t小节插入Undo ), new DGRedoExecute<int>( this.t小节插入Redo ), i, i ) );
+						this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<int>( null, new DGUndoExecute<int>( this.t小节插入Undo ), new DGRedoExecute<int>( this.t小节插入Redo ), i, i ) );
 					}
 				}
 
@@ -628,7 +628,7 @@ namespace DTXEditor.Source
 						FormattedText fText = new FormattedText(CC变换.小节编号转为三字符返回( このループの小節.小节编号0至3599 ),
 								System.Globalization.CultureInfo.CurrentCulture,
 								System.Windows.FlowDirection.LeftToRight,
-								new Typeface( TextTable.TextLookup.UN0FMnElQI( 1796 ) ),
+								new Typeface( ResourceStrings.Lookup.DecryptString( 1796 ) ),
 								50,
 								new SolidColorBrush( Color.FromArgb( 80, 255, 255, 255 ) ),
 								1.00f
@@ -652,7 +652,7 @@ namespace DTXEditor.Source
 			FormattedText fText2 = new FormattedText( "", 
 						System.Globalization.CultureInfo.CurrentCulture,
 						System.Windows.FlowDirection.LeftToRight,
-						new Typeface( TextTable.TextLookup.UN0FMnElQI( 1284 ) ),
+						new Typeface( ResourceStrings.Lookup.DecryptString( 1284 ) ),
 						7,
 						Brushes.Transparent,
 						1.00f
@@ -1183,7 +1183,7 @@ namespace DTXEditor.Source
 						FormattedText dFText = new FormattedText(文字列,
 								System.Globalization.CultureInfo.CurrentCulture,
 								System.Windows.FlowDirection.LeftToRight,
-								new Typeface( TextTable.TextLookup.UN0FMnElQI( 1796 ) ),
+								new Typeface( ResourceStrings.Lookup.DecryptString( 1796 ) ),
 								7,
 								字符色登録完了,
 								1.00f
@@ -1195,7 +1195,7 @@ namespace DTXEditor.Source
 						FormattedText kFText = new FormattedText(文字列,
 								System.Globalization.CultureInfo.CurrentCulture,
 								System.Windows.FlowDirection.LeftToRight,
-								new Typeface( TextTable.TextLookup.UN0FMnElQI( 1796 ) ),
+								new Typeface( ResourceStrings.Lookup.DecryptString( 1796 ) ),
 								7,
 								字符色登録Dig,
 								1.00f
@@ -1212,7 +1212,7 @@ namespace DTXEditor.Source
 						FormattedText dFText = new FormattedText(文字列,
 								System.Globalization.CultureInfo.CurrentCulture,
 								System.Windows.FlowDirection.LeftToRight,
-								new Typeface( TextTable.TextLookup.UN0FMnElQI( 1796 ) ),
+								new Typeface( ResourceStrings.Lookup.DecryptString( 1796 ) ),
 								7,
 								字符色登録完了,
 								1.00f
@@ -1223,7 +1223,7 @@ namespace DTXEditor.Source
 						FormattedText kFText = new FormattedText(文字列,
 								System.Globalization.CultureInfo.CurrentCulture,
 								System.Windows.FlowDirection.LeftToRight, 
-								new Typeface( TextTable.TextLookup.UN0FMnElQI( 1796 ) ),
+								new Typeface( ResourceStrings.Lookup.DecryptString( 1796 ) ),
 								7,
 								字符色登録Dig, 
 								1.00f
@@ -1246,7 +1246,7 @@ namespace DTXEditor.Source
 				if (xTrction.是否可见)
 				{
 					Rect rect = new Rect(绘制范围.X + xTrction.位置X点 + 2.0, 绘制范围.Y + 2.0, xTrction.宽度点, 24.0);
-					FormattedText formattedText = new FormattedText(xTrction.轨道名称, System.Globalization.CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, new Typeface( TextTable.TextLookup.UN0FMnElQI( 1796 ) ), 
+					FormattedText formattedText = new FormattedText(xTrction.轨道名称, System.Globalization.CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, new Typeface( ResourceStrings.Lookup.DecryptString( 1796 ) ), 
 						10.0, 文字色, 1.0);
 					formattedText.TextAlignment = TextAlignment.Right;
 					formattedText.MaxTextWidth = xTrction.宽度点;

@@ -104,7 +104,7 @@ namespace DTXEditor.Source
                     重置音符状态();
 
                     // 初始化BPM
-                    当前BPM = 主管理器.当前打开的文件.初始BPM;
+                    当前BPM = (double)主管理器.当前打开的文件.初始BPM;
                     当前BPM速度 = 误差修正值 * (当前BPM / 60);
                     网格Grid偏移 = 0;
                     this.滚动位置Grid = 0;
@@ -480,7 +480,7 @@ namespace DTXEditor.Source
                             音量 = (int)(WAV数据?.音量 ?? 100);
                         }
                         else
-                            音频 = 音频管理.获取音频("Snairpack/" + 音符.通道编号00至FF.ToString());
+                            音频 = 音频管理.获取音频(音符.通道编号00至FF + "_");
 
                         // 开启镲音切断
                         if (音符[EChannel.HiHatOpen])

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using DTXEditor.Source.UndoRedo;
-using UndoNodes;
+using Tmpyf77qJ54wZjOvSGm;
 
 namespace DTXEditor.Source
 {
@@ -61,7 +61,7 @@ namespace DTXEditor.Source
             int 动作前小节编号 = mco.获取音符所在小节( 音符 ).小节编号0至3599;
 
             CChipPositionUndoRedo l = new CChipPositionUndoRedo( 动作前小节编号, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
-            mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符选择取消Undo, mco.音符选择取消Redo, l, l ) );
+            mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择取消Undo, mco.音符选择取消Redo, l, l ) );
 
             mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
@@ -91,7 +91,7 @@ namespace DTXEditor.Source
                         副本音符.复制自( 音符 );
 
                         CChipUndoRedo ur音符 = new CChipUndoRedo( 小节.小节编号0至3599, 副本音符 );
-                        mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipUndoRedo>( null, mco.ChipDeleteUndo, mco.ChipDeleteRedo, ur音符, ur音符 ) );
+                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipUndoRedo>( null, mco.ChipDeleteUndo, mco.ChipDeleteRedo, ur音符, ur音符 ) );
 
                         小节.音符列表.Remove( 音符 );
                         // Removing from the list being walked shifts the indexes, so the scan
@@ -131,7 +131,7 @@ namespace DTXEditor.Source
                             副本音符b.复制自( 音符b );
 
                             CChipUndoRedo ur音符 = new CChipUndoRedo( 小节.小节编号0至3599, 副本音符b );
-                            mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipUndoRedo>( null, mco.ChipDeleteUndo, mco.ChipDeleteRedo, ur音符, ur音符 ) );
+                            mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipUndoRedo>( null, mco.ChipDeleteUndo, mco.ChipDeleteRedo, ur音符, ur音符 ) );
 
                             小节.音符列表.RemoveAt( k );
                             // The list changed under both indexes. Setting j to -1 and breaking
@@ -156,7 +156,7 @@ namespace DTXEditor.Source
                     {
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
 
-                        mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符选择取消Undo, mco.音符选择取消Redo, l, l ) );
+                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择取消Undo, mco.音符选择取消Redo, l, l ) );
 
                         音符.已移动 = false;
                         音符.拖动选择 = false;
@@ -187,7 +187,7 @@ namespace DTXEditor.Source
                     {
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
 
-                        mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
 
                         音符.拖动选择 = false;
                         音符.已选择 = true;
@@ -230,7 +230,7 @@ namespace DTXEditor.Source
                     {
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
 
-                        mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
 
                         音符.拖动选择 = false;
                         音符.已选择 = true;
@@ -262,7 +262,7 @@ namespace DTXEditor.Source
                 {
                     CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
 
-                    mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                    mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
 
                     音符.拖动选择 = false;
                     音符.已选择 = true;
@@ -311,7 +311,7 @@ namespace DTXEditor.Source
                     // A plain click on this one named track flips the front/back channel of the
                     // selected notes, without showing the result dialog.
                     if ( this.mco.返回X坐标点所处的轨道编号( (int)e.GetPosition( mc._画布 ).X ) ==
-                        this.mco.获取轨道编号从名称( TextTable.TextLookup.GetString( 326447455 << 5 ^ 1856384170 ) ) )
+                        this.mco.获取轨道编号从名称( ResourceStrings.Lookup.DecryptString( 326447455 << 5 ^ 1856384170 ) ) )
                     {
                         this.置换音符表里的编号( false );
                     }
@@ -359,7 +359,7 @@ namespace DTXEditor.Source
         /// 画布上鼠标移动时的处理。
         /// </summary>
         /// <param name="e"></param>
-        internal void OnCanvasMouseMove( MouseEventArgs e ) 
+        internal void OnCanvasMouseMove( System.Windows.Input.MouseEventArgs e ) 
         {
             if ( e.LeftButton == MouseButtonState.Pressed )
             {
@@ -449,7 +449,7 @@ namespace DTXEditor.Source
         /// <para>这个函数会在鼠标移动事件当中被调用</para>
         /// </summary>
         /// <param name="e"></param>
-        private void t执行小节间音符移动( MouseEventArgs e )
+        private void t执行小节间音符移动( System.Windows.Input.MouseEventArgs e )
         {
             this.inGridPoint.X = e.GetPosition( this.mc._画布 ).X;
             this.inGridPoint.Y = e.GetPosition( this.mc._画布 ).Y;
@@ -466,7 +466,7 @@ namespace DTXEditor.Source
         /// <para>这个函数会在鼠标放开左键之后被调用</para>
         /// </summary>
         /// <param name="e"></param>
-        private void t结束执行音符范围的拖动( MouseEventArgs e )
+        private void t结束执行音符范围的拖动( System.Windows.Input.MouseEventArgs e )
         {
             this._需要执行小节间音符移动 = false;
 
@@ -509,7 +509,7 @@ namespace DTXEditor.Source
                             CChipPositionUndoRedo l0 = new CChipPositionUndoRedo( oldMeasureNumber0, oldTrack0, oldPosition0, value00 );
                             CChipPositionUndoRedo l1 = new CChipPositionUndoRedo( newMeasureNumber0, newTrack0, newPosition0, value01 );
 
-                            this.mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, this.音符移动Undo, this.音符移动Redo, l0, l1 ) );
+                            this.mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, this.音符移动Undo, this.音符移动Redo, l0, l1 ) );
                         }
                     }
                 }
@@ -553,7 +553,7 @@ namespace DTXEditor.Source
         /// <para>这个函数会在鼠标移动事件当中被调用</para>
         /// </summary>
         /// <param name="e"></param>
-        private void t执行当前选中的音符范围的处理( MouseEventArgs e )
+        private void t执行当前选中的音符范围的处理( System.Windows.Input.MouseEventArgs e )
         {
             this.inGridPoint.X = e.GetPosition( this.mc._画布 ).X;
             this.inGridPoint.Y = e.GetPosition( this.mc._画布 ).Y;
@@ -568,7 +568,7 @@ namespace DTXEditor.Source
         /// <para>这个函数会在鼠标放开左键之后被调用</para>
         /// </summary>
         /// <param name="e"></param>
-        private void t结束执行当前选中的音符范围的处理( MouseEventArgs e )
+        private void t结束执行当前选中的音符范围的处理( System.Windows.Input.MouseEventArgs e )
         {
             this._需要绘制当前选区 = false;
 
@@ -590,7 +590,7 @@ namespace DTXEditor.Source
                         int value = note.值1至1295;
 
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( measureNumber, track, position, value );
-                        mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
                     }
                 }
             }
@@ -644,7 +644,7 @@ namespace DTXEditor.Source
         }//检查鼠标滚轮在纵向的滚动 函数
 
         // 如果鼠标点的Y坐标进入了画布上端70像素或下端50像素的缓冲区域，就执行纵向滚动条的自动滚动。
-        private void t判定垂直滚动条滚动位置前往何处( MouseEventArgs e )
+        private void t判定垂直滚动条滚动位置前往何处( System.Windows.Input.MouseEventArgs e )
         {
             double f = e.GetPosition( mc._画布 ).Y;
             if ( f < 70 )
@@ -1072,7 +1072,7 @@ namespace DTXEditor.Source
             // before any transaction is opened.
             if ( oldId < 0 || newId < 0 )
             {
-                MessageBox.Show( TextTable.TextLookup.GetString( 1840435709 ^ 1840437725 ), TextTable.TextLookup.GetString( unchecked(-268757901 + 68058089) ^ -200697758 ), MessageBoxButton.OK, MessageBoxImage.Error );
+                MessageBox.Show( ResourceStrings.Lookup.DecryptString( 1840435709 ^ 1840437725 ), ResourceStrings.Lookup.DecryptString( unchecked(-268757901 + 68058089) ^ -200697758 ), MessageBoxButton.OK, MessageBoxImage.Error );
                 return;
             }
 
@@ -1093,7 +1093,7 @@ namespace DTXEditor.Source
                         CChipPositionUndoRedo o0 = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, note.值1至1295 );
                         CChipPositionUndoRedo n0 = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, newId );
 
-                        mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符编号置换Undo, mco.音符编号置换Redo, o0, n0 ) );
+                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符编号置换Undo, mco.音符编号置换Redo, o0, n0 ) );
 
                         note.值1至1295 = newId;
 
@@ -1149,7 +1149,7 @@ namespace DTXEditor.Source
                     if ( note.已选择 )
                     {
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, note.值1至1295 );
-                        mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符表里反转Undo, mco.音符表里反转Redo, l, l ) );
+                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符表里反转Undo, mco.音符表里反转Redo, l, l ) );
 
                         // A note on the back side moves to its track's front channel, and a front
                         // note moves to the back channel. The undo record keeps only the position,
@@ -1263,7 +1263,7 @@ namespace DTXEditor.Source
                             continue;
 
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, note.值1至1295 );
-                        mc.撤销重做管理.t添加节点( new UndoRedoNode<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
 
                         // Matches are added to the current selection. Notes that were already
                         // selected still get a selection undo node.
@@ -1281,11 +1281,11 @@ namespace DTXEditor.Source
                 if ( count > 0 )
                 {
                     this.mc._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
-                    MessageBox.Show( $"{count}{TextTable.TextLookup.GetString( -21037844 ^ -21039982 )}", TextTable.TextLookup.GetString( 1031075205 ^ -1892209546 ^ -1304178329 ), MessageBoxButton.OK, MessageBoxImage.Information );
+                    MessageBox.Show( $"{count}{ResourceStrings.Lookup.DecryptString( -21037844 ^ -21039982 )}", ResourceStrings.Lookup.DecryptString( 1031075205 ^ -1892209546 ^ -1304178329 ), MessageBoxButton.OK, MessageBoxImage.Information );
                 }
                 else
                 {
-                    MessageBox.Show( $"当前范围内无任何符合条件的音符", TextTable.TextLookup.GetString( 510230334 ^ 510228394 ), MessageBoxButton.OK, MessageBoxImage.Information );
+                    MessageBox.Show( $"当前范围内无任何符合条件的音符", ResourceStrings.Lookup.DecryptString( 510230334 ^ 510228394 ), MessageBoxButton.OK, MessageBoxImage.Information );
                 }
             }
         }//t开始执行搜索音符 函数

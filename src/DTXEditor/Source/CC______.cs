@@ -61,7 +61,7 @@ namespace DTXEditor.Source
                         CLaneUndoRedo after = new CLaneUndoRedo(轨道, WAV序号, false);
                         // Both the old and the new value are captured before the assignment is
                         // written, so undo can restore the earlier value.
-                        _ownerWindow.撤销重做管理.t添加节点(new UndoNodes.UndoRedoNode<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
+                        _ownerWindow.撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
                         _ownerWindow._主窗体.t设置UndoRedo的GUI启用禁用状态();
                         // The assignment is written only after the undo node is recorded.
                         轨道.轨道分配音符_表0或1至1295 = WAV序号;
@@ -78,7 +78,7 @@ namespace DTXEditor.Source
                     {
                         CLaneUndoRedo before = new CLaneUndoRedo(轨道, 轨道.轨道分配音符_里0或1至1295, true);
                         CLaneUndoRedo after = new CLaneUndoRedo(轨道, WAV序号, true);
-                        _ownerWindow.撤销重做管理.t添加节点(new UndoNodes.UndoRedoNode<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
+                        _ownerWindow.撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
                         _ownerWindow._主窗体.t设置UndoRedo的GUI启用禁用状态();
                         轨道.轨道分配音符_里0或1至1295 = WAV序号;
                     }
@@ -106,7 +106,7 @@ namespace DTXEditor.Source
             _ownerWindow._画布.InvalidateVisual();
         }
 
-        internal void UpdateSelection(MouseEventArgs e)
+        internal void UpdateSelection(System.Windows.Input.MouseEventArgs e)
         {
             #region 获得当前音符光标围住的长方形大小
             Point p = e.GetPosition(_ownerWindow._画布);
@@ -281,7 +281,7 @@ namespace DTXEditor.Source
                                 CBPMInputDialog bmp配置 = new CBPMInputDialog(
                                     _谱面管理.获取网格顶部BPM(n鼠标指针所处的网格_引导宽度单位),
                                     0.1m,
-                                    1000m, TextTable.TextLookup.GetString(1838),
+                                    1000m, ResourceStrings.Lookup.DecryptString(1838),
                                     _谱面管理.获取网格顶部小节长度(n鼠标指针所处的网格_引导宽度单位),
                                     _谱面管理.获取网格顶部基础节拍(n鼠标指针所处的网格_引导宽度单位)
                                     );
@@ -301,7 +301,7 @@ namespace DTXEditor.Source
 									return;			//BPM输入界面选择了取消
 								} else {
 									//是敲击了确定按钮的处理
-									float bp = (float) bmp配置.BPM值;
+									float bp = (float) bmp配置.BPM値;
 
 									t配置BPM音符(n鼠标指针所处的网格_引导宽度单位, bp);
 
@@ -386,7 +386,7 @@ namespace DTXEditor.Source
 
             // Overwrites the stored pointer lane and grid, so the preview state follows the placed
             // note until the next mouse move.
-            n鼠标指针所处的轨道Index = _谱面管理.获取轨道编号从名称(TextTable.TextLookup.GetString(1856));
+            n鼠标指针所处的轨道Index = _谱面管理.获取轨道编号从名称(ResourceStrings.Lookup.DecryptString(1856));
             n鼠标指针所处的网格_引导宽度单位 = n当前音符光标距谱面开头网格位置;
             _谱面管理.配置或置换音符(n鼠标指针所处的轨道Index,
                                             n鼠标指针所处的网格_引导宽度单位,
@@ -399,7 +399,7 @@ namespace DTXEditor.Source
         public void t配置Beat音符(int n当前音符光标距谱面开头网格位置, int index, float fBeatTime, bool 是否反面)
         {
             // Like the BPM method, this overwrites the stored pointer lane and grid.
-            n鼠标指针所处的轨道Index = _谱面管理.获取轨道编号从名称(TextTable.TextLookup.GetString(1866));
+            n鼠标指针所处的轨道Index = _谱面管理.获取轨道编号从名称(ResourceStrings.Lookup.DecryptString(1866));
             n鼠标指针所处的网格_引导宽度单位 = n当前音符光标距谱面开头网格位置;
             _谱面管理.配置或置换音符(n鼠标指针所处的轨道Index,
                                             n鼠标指针所处的网格_引导宽度单位,
@@ -411,7 +411,7 @@ namespace DTXEditor.Source
 
         public void t配置HH音符(int n当前音符光标距谱面开头网格位置, int index, bool 是否反面)
         {
-            n鼠标指针所处的轨道Index = _谱面管理.获取轨道编号从名称(TextTable.TextLookup.GetString(1878));
+            n鼠标指针所处的轨道Index = _谱面管理.获取轨道编号从名称(ResourceStrings.Lookup.DecryptString(1878));
             n鼠标指针所处的网格_引导宽度单位 = n当前音符光标距谱面开头网格位置;
             _谱面管理.配置或置换音符(n鼠标指针所处的轨道Index,
                                             n鼠标指针所处的网格_引导宽度单位,

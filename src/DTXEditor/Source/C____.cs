@@ -4,10 +4,8 @@ using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
-using FDK;
 using DTXEditor.Source.CustomControl;
 using DTXEditor.Source.UndoRedo;
-using DTXCreator.Score;
 using System;
 using System.Collections.Generic;
 using Ookii.Dialogs.Wpf;
@@ -381,7 +379,7 @@ public class C主管理器 : IDisposable
                     CC音符 data = new();
                     data.复制自(N);
                     CChipUndoRedo chipUndoRedo = new(b.小节编号0至3599, data);
-                    撤销重做管理.t添加节点(new UndoNodes.CCommand<CChipUndoRedo>(null, 谱面管理.ChipDeleteUndo, 谱面管理.ChipDeleteRedo, chipUndoRedo, chipUndoRedo));
+                    撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(null, 谱面管理.ChipDeleteUndo, 谱面管理.ChipDeleteRedo, chipUndoRedo, chipUndoRedo));
                     b.音符列表.RemoveAt(j);
                     j = -1;
                 }
@@ -415,7 +413,7 @@ public class C主管理器 : IDisposable
         // given to the command in that order, so undo restores the current value.
         CBarUndoRedo CBarUndoRedo新 = new(小节.小节编号0至3599, 小节.小节缩放);
         CBarUndoRedo CBarUndoRedo旧 = new(小节.小节编号0至3599, 倍率);
-        撤销重做管理.t添加节点(new UndoNodes.CCommand<CBarUndoRedo>(
+        撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CBarUndoRedo>(
             null,
             谱面管理.t小节长度变更Undo,
             谱面管理.t小节长度变更Redo,
@@ -434,7 +432,7 @@ public class C主管理器 : IDisposable
                 CC音符 data = new CC音符();
                 data.复制自(N);
                 CChipUndoRedo chipRedo = new(小节.小节编号0至3599, data);
-                撤销重做管理.t添加节点(new UndoNodes.CCommand<CChipUndoRedo>(
+                撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(
                     null,
                     谱面管理.ChipDeleteUndo,
                     谱面管理.ChipDeleteRedo,
@@ -687,7 +685,7 @@ public class C主管理器 : IDisposable
     {
         // Insertion is recorded as one node outside a transaction, with the insertion bar number
         // as both the undo and redo argument.
-        撤销重做管理.t添加节点(new UndoNodes.CCommand<int>(null, 谱面管理.t小节插入Undo, 谱面管理.t小节插入Redo, n插入位置的小节编号, n插入位置的小节编号));
+        撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<int>(null, 谱面管理.t小节插入Undo, 谱面管理.t小节插入Redo, n插入位置的小节编号, n插入位置的小节编号));
 
         int 小节插入シフト数 = 1;
 
@@ -729,14 +727,14 @@ public class C主管理器 : IDisposable
             CC音符 data = new();
             data.复制自(CBarTemp.音符列表[0]);
             CChipUndoRedo chipRedo = new(CBarTemp.小节编号0至3599, data);
-            撤销重做管理.t添加节点(new UndoNodes.CCommand<CChipUndoRedo>(null,
+            撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(null,
                                        谱面管理.ChipDeleteUndo,
                                        谱面管理.ChipDeleteRedo,
                                        chipRedo, chipRedo));
             CBarTemp.音符列表.RemoveAt(0);
         }
 
-        撤销重做管理.t添加节点(new UndoNodes.CCommand<int>(null, 谱面管理.t小节删除Undo, 谱面管理.t小节删除Undo, n删除位置的小节编号, n删除位置的小节编号));
+        撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<int>(null, 谱面管理.t小节删除Undo, 谱面管理.t小节删除Redo, n删除位置的小节编号, n删除位置的小节编号));
 
         谱面管理.小节字典.Remove(n删除位置的小节编号);
 
@@ -824,7 +822,7 @@ public class C主管理器 : IDisposable
                         CC音符 data = new();
                         data.复制自(N内部で使うchip);
                         CChipUndoRedo chipRedo = new(CBarTemp.小节编号0至3599, data);
-                        撤销重做管理.t添加节点(new UndoNodes.CCommand<CChipUndoRedo>(null,
+                        撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(null,
                                                    谱面管理.ChipDeleteUndo,
                                                    谱面管理.ChipDeleteRedo,
                                                    chipRedo, chipRedo));

@@ -16,7 +16,7 @@ namespace DTXEditor.Source
     /// </summary>
     public class RelayCommand(Action execute, Func<bool> canExecute = null) : ICommand
     {
-        private readonly Action _execute = execute ?? throw new ArgumentNullException(TextTable.TextLookup.UN0FMnElQI(unchecked(-(-266056911)) ^ 266055585));
+        private readonly Action _execute = execute ?? throw new ArgumentNullException(ResourceStrings.Lookup.DecryptString(unchecked(-(-266056911)) ^ 266055585));
         private readonly Func<bool> _canExecute = canExecute;
 
         /// <summary>

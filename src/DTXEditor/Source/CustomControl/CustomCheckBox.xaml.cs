@@ -18,7 +18,7 @@ namespace DTXEditor.Source.CustomControl
         }
 
         public static readonly DependencyProperty IsCheckedProperty =
-                DependencyProperty.Register(TextTable.TextLookup.UN0FMnElQI(unchecked(-434220588 - -1502686614) ^ 1068459126), typeof(bool), typeof(CustomCheckBox),
+                DependencyProperty.Register(ResourceStrings.Lookup.DecryptString(unchecked(-434220588 - -1502686614) ^ 1068459126), typeof(bool), typeof(CustomCheckBox),
                         new PropertyMetadata(false));
 
 
@@ -32,7 +32,7 @@ namespace DTXEditor.Source.CustomControl
             set => SetValue(IsCheckedProperty, value);
         }
         public static readonly DependencyProperty ContentProperty =
-            DependencyProperty.Register(TextTable.TextLookup.UN0FMnElQI(1030695226 ^ 1992927521 ^ 1269209897), typeof(object), typeof(CustomCheckBox), new PropertyMetadata(null));
+            DependencyProperty.Register(ResourceStrings.Lookup.DecryptString(1030695226 ^ 1992927521 ^ 1269209897), typeof(object), typeof(CustomCheckBox), new PropertyMetadata(null));
 
         public object Content
         {

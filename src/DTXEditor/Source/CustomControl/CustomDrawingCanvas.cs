@@ -7,6 +7,8 @@ using System.Windows.Shapes;
 
 namespace DTXEditor.Source.CustomControl
 {
+    using MouseEventArgs = System.Windows.Input.MouseEventArgs;
+
     public class CustomDrawingCanvas : Canvas
     {
         private readonly MainWindow FormMain;
@@ -43,14 +45,14 @@ namespace DTXEditor.Source.CustomControl
         }
 
         public static readonly DependencyProperty ScoreManagerProperty =
-                DependencyProperty.Register(TextTable.TextLookup.UN0FMnElQI(unchecked(1249541309 - 115602960) ^ 1133944297), typeof(C主管理器),
+                DependencyProperty.Register(ResourceStrings.Lookup.DecryptString(unchecked(1249541309 - 115602960) ^ 1133944297), typeof(C主管理器),
                         typeof(CustomDrawingCanvas), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ScrollViewerProperty =
-                DependencyProperty.Register(TextTable.TextLookup.UN0FMnElQI(-576524300 ^ -576523100), typeof(ScrollViewer),
+                DependencyProperty.Register(ResourceStrings.Lookup.DecryptString(-576524300 ^ -576523100), typeof(ScrollViewer),
                         typeof(CustomDrawingCanvas), new PropertyMetadata(null));
         public static readonly DependencyProperty PlaceholderRectangleProperty =
-                DependencyProperty.Register(TextTable.TextLookup.UN0FMnElQI(unchecked(-268757901 + 68058089) ^ -200701182), typeof(Rectangle), typeof(CustomDrawingCanvas),
+                DependencyProperty.Register(ResourceStrings.Lookup.DecryptString(unchecked(-268757901 + 68058089) ^ -200701182), typeof(Rectangle), typeof(CustomDrawingCanvas),
                         new PropertyMetadata(null));
 
 
@@ -140,14 +142,14 @@ namespace DTXEditor.Source.CustomControl
                         //编辑器处于  选择模式
                         主管理器.谱面管理.绘制谱面(dc, new Size(this.ActualWidth, this.ActualHeight), rect);
 
-                        FormMain.主管理器.选择模式管理?.RnX4VVaSG5(dc);
+                        FormMain.主管理器.选择模式管理?.OnCanvasRender(dc);
                         break;
                     }
                 case (编辑器模式.编辑模式):
                     {
                         //编辑器处于  编辑模式
                         主管理器.谱面管理.绘制谱面(dc, new Size(this.ActualWidth, this.ActualHeight), rect);
-                        FormMain.主管理器.编辑模式管理?.x2jpj6LY4x(dc);
+                        FormMain.主管理器.编辑模式管理?.OnRender(dc);
 
                         break;
                     }
@@ -171,7 +173,7 @@ namespace DTXEditor.Source.CustomControl
 			default:
 				break;
 			case 编辑器模式.选择模式:
-				this.FormMain.主管理器.选择模式管理.LyU4rNZI2T(e);
+				this.FormMain.主管理器.选择模式管理.OnCanvasMouseDown(e);
 				break;
 			}
 			// Marked handled so the press does not bubble to the ScrollViewer or parent elements.
@@ -189,10 +191,10 @@ namespace DTXEditor.Source.CustomControl
         private void Canvas_MouseMove(object sender, MouseEventArgs e) {
 			switch (this.FormMain.主管理器.当前编辑器模式) {
 			case 编辑器模式.选择模式:
-				this.FormMain.主管理器.选择模式管理.xfL4G5H3nm(e);
+				this.FormMain.主管理器.选择模式管理.OnCanvasMouseMove(e);
 				break;
 			case 编辑器模式.编辑模式:
-				this.FormMain.主管理器.编辑模式管理.GiGpLU1O0b(e);
+				this.FormMain.主管理器.编辑模式管理.UpdateSelection(e);
 				break;
 			}
 			e.Handled = true;
@@ -207,7 +209,7 @@ namespace DTXEditor.Source.CustomControl
 			{
 				// Edit mode is told when the pointer leaves the canvas. Select mode gets no such
 				// notice.
-				this.FormMain.主管理器.编辑模式管理.ipnpfO5Wvq(new EventArgs());
+				this.FormMain.主管理器.编辑模式管理.ClearSelection(new EventArgs());
 			}
 			e.Handled = true;
 		}
@@ -230,10 +232,10 @@ namespace DTXEditor.Source.CustomControl
 			this.FormMain.SetFocusToMainWindow();
 			switch (this.FormMain.主管理器.当前编辑器模式) {
 			case 编辑器模式.选择模式:
-				this.FormMain.主管理器.选择模式管理.IfD42PBMQM(e);
+				this.FormMain.主管理器.选择模式管理.OnCanvasMouseUp(e);
 				return;
 			case 编辑器模式.编辑模式:
-				this.FormMain.主管理器.编辑模式管理.uLPpUoZnV4(e);
+				this.FormMain.主管理器.编辑模式管理.HandleMouseDown(e);
 				return;
 			default:
                 return;

@@ -29,20 +29,20 @@ namespace DTXEditor.Source.CustomControl
         {
             // The stored mouse position is read here but not used; cut acts on the current
             // selection regardless of where the menu was opened.
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             mainWindow.主管理器.谱面_剪切();
         }
         // 复制
         private void 复制Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             mainWindow.主管理器.谱面_复制();
         }
         // 粘贴
         private void 粘贴Manual(object sender, RoutedEventArgs e)
         {
             // 获取选择模式时打开右键菜单时的鼠标位置 以此为粘贴开始位置
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             int mouseY = (int)mouseScreenPosition.Y;
             // The Y grid value is computed before the bounds check but only used when the point
             // lies inside the canvas.
@@ -82,7 +82,7 @@ namespace DTXEditor.Source.CustomControl
         // 选择轨道所有音符
         private void 选择轨道所有音符Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             int mouseX = (int)mouseScreenPosition.X;
             int track = mainWindow.主管理器.谱面管理.返回X坐标点所处的轨道编号(mouseX);
             // A negative track number means the point is not over any lane, so nothing is selected
@@ -102,7 +102,7 @@ namespace DTXEditor.Source.CustomControl
         // 选择轨道向下所有音符
         private void 选择轨道向下所有音符Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             int mouseX = (int)mouseScreenPosition.X;
             int track = mainWindow.主管理器.谱面管理.返回X坐标点所处的轨道编号(mouseX);
             if (track < 0)
@@ -131,7 +131,7 @@ namespace DTXEditor.Source.CustomControl
         // 选择小节所有音符
         private void 选择小节所有音符Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             int mouseY = (int)mouseScreenPosition.Y;
             int gridPositionY = mainWindow.主管理器.谱面管理.返回Y坐标点所在的网格_引导宽度单位(mouseY);
             var measure小节 = mainWindow.主管理器.谱面管理.获取网格顶部小节(gridPositionY);
@@ -149,7 +149,7 @@ namespace DTXEditor.Source.CustomControl
         // 小节长度变更
         private void 小节长度变更Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             int mouseY = (int)mouseScreenPosition.Y;
             int gridPositionY = mainWindow.主管理器.谱面管理.返回Y坐标点所在的网格_引导宽度单位(mouseY);
             var measure小节 = mainWindow.主管理器.谱面管理.获取网格顶部小节(gridPositionY);
@@ -162,7 +162,7 @@ namespace DTXEditor.Source.CustomControl
         // 插入小节
         private void 插入小节Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             int mouseX = (int)mouseScreenPosition.X;
             // Inserting a bar requires the click to be over a lane even though the track number is
             // not passed on.
@@ -184,7 +184,7 @@ namespace DTXEditor.Source.CustomControl
         // 删除小节
         private void 删除小节Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             int mouseX = (int)mouseScreenPosition.X;
             int track = mainWindow.主管理器.谱面管理.返回X坐标点所处的轨道编号(mouseX);
             if (track < 0)
@@ -213,7 +213,7 @@ namespace DTXEditor.Source.CustomControl
         // 显示提示
         private void 显示提示Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.选择模式打开上下文菜单时的鼠标位置;
+            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             int mouseX = (int)mouseScreenPosition.X;
             int track = mainWindow.主管理器.谱面管理.返回X坐标点所处的轨道编号(mouseX);
             if (track < 0)
