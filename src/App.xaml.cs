@@ -12,7 +12,7 @@ namespace DTXEditor
         {
             // Velopack must run first: it handles its install and update hooks before any window.
             VelopackApp.Build().Run();
-            // Saving writes shift_jis and the MIDI reader asks for code pages 932, 51932 and 50220.
+            // The MIDI reader asks for code pages 932, 51932 and 50220.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             global::Startup.StartupHelper.Initialize();
 

@@ -149,6 +149,11 @@ namespace DTXEditor
         private void 初始化主管理器()
         {
             主管理器 = new C主管理器(this);
+            // The canvas draws and scrolls only once it holds the manager, the scroll viewer and
+            // the placeholder that sets the scroll range.
+            DrawingCanvas.主管理器 = 主管理器;
+            DrawingCanvas.垂直滚动条 = ScrollViewer;
+            DrawingCanvas.滚动条占位符 = PlaceholderRectangle;
             主管理器.初始化();
 
             GranularityComboBox.ItemsSource = 主管理器.粒度;
@@ -360,6 +365,12 @@ namespace DTXEditor
                 {
                     System.Windows.MessageBox.Show(ResourceStrings.Lookup.DecryptString(2113057067 << 4 ^ -550825902) + ex.Message, ResourceStrings.Lookup.DecryptString(-1285274407 ^ -1285274077), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
+            }
+
+            // 导入MIDI
+            private void 导入MIDI_Click(object a, RoutedEventArgs b)
+            {
+                new MidiImportActions.MidiImportCommands(this).ImportMidiFile();
             }
 
             // 退出
@@ -648,6 +659,19 @@ namespace DTXEditor
                 }
 
 
+                b.Handled = true;
+            }
+
+            // 检查是否按下了 Ctrl + F 搜索音符
+            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.F)
+            {
+                主管理器.选择模式管理.搜索音符();
+                b.Handled = true;
+            }
+            // 检查是否按下了 Ctrl + H 置换音符
+            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.H)
+            {
+                主管理器.选择模式管理.置换音符();
                 b.Handled = true;
             }
 

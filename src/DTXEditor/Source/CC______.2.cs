@@ -62,6 +62,7 @@ namespace DTXEditor.Source
 
             CChipPositionUndoRedo l = new CChipPositionUndoRedo( 动作前小节编号, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
             mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择取消Undo, mco.音符选择取消Redo, l, l ) );
+            mc.撤销重做管理.t结束事务记录();
 
             mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
 

@@ -58,12 +58,16 @@ namespace DTXEditor.Source
 		}
 
 		/// <summary>
-		/// 先按小节内位置，再按轨道排序。
+		/// 先按小节内位置，再按轨道排序；同一位置同一轨道的表里音符按通道排，使保存的顺序固定。
 		/// </summary>
 		public int CompareTo( CC音符 其他 )
 		{
-			int 位置差 = this.位置Grid.CompareTo( 其他.位置Grid );
-			return 位置差 != 0 ? 位置差 : this.轨道编号0至.CompareTo( 其他.轨道编号0至 );
+			int 差 = this.位置Grid.CompareTo( 其他.位置Grid );
+			if ( 差 == 0 )
+			{
+				差 = this.轨道编号0至.CompareTo( 其他.轨道编号0至 );
+			}
+			return 差 != 0 ? 差 : this.通道编号00至FF.CompareTo( 其他.通道编号00至FF );
 		}
 
 		/// <summary>

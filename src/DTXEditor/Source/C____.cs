@@ -268,7 +268,7 @@ public class C主管理器 : IDisposable
         当前打开的文件._文件路径 = fullPath;
 
         // Passing false overwrites any existing file instead of appending to it.
-        var writer = new StreamWriter(当前打开的文件._文件路径, false, System.Text.Encoding.GetEncoding("shift_jis"));
+        var writer = new StreamWriter(当前打开的文件._文件路径, false, System.Text.Encoding.UTF8);
         当前打开的文件.DTX输出(writer, false);
         writer.Close();
         _主窗体.t设置UndoRedo的GUI启用禁用状态();

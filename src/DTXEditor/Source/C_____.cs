@@ -2,8 +2,19 @@ using System.Windows;
 
 namespace DTXEditor.Source
 {
-    public class C搜索对话框 : Window
+    public partial class C搜索对话框 : Window
     {
+        /// <summary>
+        /// The caller fills the properties before ShowDialog, so the view binds to them once loaded.
+        /// </summary>
+        public C搜索对话框()
+        {
+            InitializeComponent();
+            Loaded += (_, _) => DataContext = this;
+        }
+
+        private void OK_Click(object sender, RoutedEventArgs e) => DialogResult = true;
+
         public bool 是否已生成轨道列表详情 { get; private set; }
         public bool 是否选中音符范围指定复选框 { get; set; }
         public int 音符范围开始编号 { get; set; }

@@ -36,6 +36,9 @@ public class DTX文件
       _谱面管理 = 谱面管理;
       _文件路径 = 文件路径;
       初始BPM = 120.0m;
+      // The tempo table is the chart manager's, so BPM chips placed in the editor and a file's
+      // #BPMxx lines meet in one dictionary.
+      bpmTable = 谱面管理.BPM字典;
    }
    public void DTX输入(ref string 全部内容)
    {
@@ -112,7 +115,7 @@ public class DTX文件
 
             if (!ParseHeaderLine(ref key, ref value, ref comment))
             {
-               freeText.Append($"{key}:{value}");
+               freeText.Append($"#{key}:{value}");
                if (comment.Length > 0)
                {
                   freeText.Append($";{comment}");
@@ -146,6 +149,8 @@ public class DTX文件
       // Measures are taken from the chart manager first, so edits made in the editor are the ones
       // written.
       从谱面管理同步();
+      // The first line marks the file as shifted (see 构造源代码行), so DTX输入 undoes the shifts.
+      sw.WriteLine("; Bemuse");
       sw.WriteLine("#MIC NAVIGATIONWIDTH 16 ;初始的TJA导航宽度。分隔线无论如何都是中分");
       sw.WriteLine();
       Output_Header(sw);
@@ -176,43 +181,43 @@ public class DTX文件
    /// </summary>
    private void Output_Header(StreamWriter writer)
    {
-      writer.WriteLine(string.IsNullOrEmpty(曲名) ? "TITLE:（未命名）" : "TITLE:" + 曲名);
+      writer.WriteLine(string.IsNullOrEmpty(曲名) ? "#TITLE:（未命名）" : "#TITLE:" + 曲名);
       if (!string.IsNullOrEmpty(制作者))
       {
-         writer.WriteLine("ARTIST:" + 制作者);
+         writer.WriteLine("#ARTIST:" + 制作者);
       }
 
       if (!string.IsNullOrEmpty(曲风))
       {
-         writer.WriteLine("GENRE:" + 曲风);
+         writer.WriteLine("#GENRE:" + 曲风);
       }
 
       if (!string.IsNullOrEmpty(注释))
       {
-         writer.WriteLine("COMMENT:" + 注释);
+         writer.WriteLine("#COMMENT:" + 注释);
       }
 
       if (!string.IsNullOrEmpty(面板))
       {
-         writer.WriteLine("PANEL:" + 面板);
+         writer.WriteLine("#PANEL:" + 面板);
       }
 
       if (!string.IsNullOrEmpty(预览文件))
       {
-         writer.WriteLine("PREIMAGE:" + 预览文件);
+         writer.WriteLine("#PREIMAGE:" + 预览文件);
       }
 
       if (!string.IsNullOrEmpty(预览图像))
       {
-         writer.WriteLine("PREVIEW:" + 预览图像);
+         writer.WriteLine("#PREVIEW:" + 预览图像);
       }
 
       if (初始BPM != 0m)
       {
-         writer.WriteLine($"BPM:{初始BPM}");
+         writer.WriteLine($"#BPM:{初始BPM}");
       }
 
-      writer.WriteLine($"LEVEL:{难度等级}");
+      writer.WriteLine($"#LEVEL:{难度等级}");
       writer.WriteLine();
    }
    private void Output_FreeText(StreamWriter writer)
@@ -241,7 +246,7 @@ public class DTX文件
             if (wav.音量 != 100.0)
             {
                // A volume other than the default 100 is written as its own line.
-               writer.WriteLine($"#WAV{text}:{wav.音量}");
+               writer.WriteLine($"#VOLUME{text} {wav.音量}");
             }
 
             if (wav.声像 != 0)
@@ -274,7 +279,7 @@ public class DTX文件
       {
          if (bmp.文件名.Length > 0)
          {
-            string text = bmp.是贴图 ? "BMP" : "BGA";
+            string text = bmp.是贴图 ? "BGA" : "BMP";
             string s = CC变换.数值转为两位三十六进制数(bmp.音符编号);
             writer.Write($"#{text}{s} {bmp.文件名}");
             if (!string.IsNullOrEmpty(bmp.标签名))
@@ -524,9 +529,9 @@ public class DTX文件
          var cc轨道 = _谱面管理.轨道列表[i];
          if (cc轨道.轨道分配音符_表0或1至1295 > 0 || cc轨道.轨道分配音符_里0或1至1295 > 0)
          {
-            // The lane index is zero-padded to three digits; lanes with neither id set are
-            // skipped.
-            writer.WriteLine("#LANEASSIGN {0}:{1}:{2}", i.ToString("D3"), CC变换.数值转为两位三十六进制数(cc轨道.轨道分配音符_表0或1至1295), CC变换.数值转为两位三十六进制数(cc轨道.轨道分配音符_里0或1至1295));
+            // Written in the "LL:FF:BB" layout that ApplyScrollHeader reads, the lane index
+            // zero-padded to two digits; lanes with neither id set are skipped.
+            writer.WriteLine("#SCROLL {0}:{1}:{2}", i.ToString("D2"), CC变换.数值转为两位三十六进制数(cc轨道.轨道分配音符_表0或1至1295), CC变换.数值转为两位三十六进制数(cc轨道.轨道分配音符_里0或1至1295));
          }
       }
    }
@@ -542,7 +547,8 @@ public class DTX文件
    }
    private bool IsIgnoredHeader(string key, string value, string comment)
    {
-      if (key.Equals("IGNORED_HEADER_1") || key.Equals("IGNORED_HEADER_2") || key.Equals("IGNORED_HEADER_3") || key.Equals("IGNORED_HEADER_4") || key.Equals("IGNORED_HEADER_5"))
+      // MIC is the writer's own first header line, which is written anew on every save.
+      if (key.Equals("MIC") || key.Equals("IGNORED_HEADER_1") || key.Equals("IGNORED_HEADER_2") || key.Equals("IGNORED_HEADER_3") || key.Equals("IGNORED_HEADER_4") || key.Equals("IGNORED_HEADER_5"))
       {
          return true;
       }
@@ -622,7 +628,7 @@ public class DTX文件
          WAV列表.Add(数据实例);
          return true;
       }
-      if (key.StartsWith("#CHAN2B", StringComparison.OrdinalIgnoreCase))
+      if (key.StartsWith("CHAN2B", StringComparison.OrdinalIgnoreCase))
       {
          int wavId = CC变换.两位三十六进制转整数(value);
          if (wavId is < 1 or > 1295)
@@ -640,14 +646,14 @@ public class DTX文件
          }
          return true;
       }
-      if (key.StartsWith("#VOLUME", StringComparison.OrdinalIgnoreCase))
+      if (key.StartsWith("VOLUME", StringComparison.OrdinalIgnoreCase))
       {
          int volumeWavId = CC变换.两位三十六进制转整数(key[6..]);
          if (volumeWavId is < 1 or > 1295)
          {
             return false;
          }
-         if (int.TryParse(value, out int outValue))
+         if (double.TryParse(value, out double outValue))
          {
             WAV数据 w = WAV列表.Find(w => w.音符编号 == volumeWavId);
             if (w != null)
@@ -657,7 +663,7 @@ public class DTX文件
          }
          return true;
       }
-      if (key.StartsWith("#PAN", StringComparison.OrdinalIgnoreCase))
+      if (key.StartsWith("PAN", StringComparison.OrdinalIgnoreCase))
       {
          int panWavId = CC变换.两位三十六进制转整数(key[3..]);
          if (panWavId is < 1 or > 1295)
@@ -674,9 +680,9 @@ public class DTX文件
          }
          return true;
       }
-      if (key.StartsWith("#MIRROR2B", StringComparison.OrdinalIgnoreCase))
+      if (key.StartsWith("MIRROR2B", StringComparison.OrdinalIgnoreCase))
       {
-         int gestureWavId = CC变换.两位三十六进制转整数(key[10..]);
+         int gestureWavId = CC变换.两位三十六进制转整数(key[8..]);
          if (gestureWavId is < 1 or > 1295)
          {
             return false;
@@ -712,9 +718,9 @@ public class DTX文件
          BMP列表.Add(数据实例);
          return true;
       }
-      if (key.StartsWith("#BGA", StringComparison.OrdinalIgnoreCase))
+      if (key.StartsWith("BGA", StringComparison.OrdinalIgnoreCase))
       {
-         int id = CC变换.两位三十六进制转整数(key[6..]);
+         int id = CC变换.两位三十六进制转整数(key[3..]);
          if (id is < 1 or > 1295)
          {
             return false;
@@ -860,6 +866,23 @@ public class DTX文件
          return false;
       }
       CC小节 cc = 根据小节编号获取或创建小节(measure);
+      // Channel 02 holds the bar length and 09 the base beat, as Output_ChannelSC and
+      // Output_ChannelBL write them; TransformWait and TransformSpeed carry them forward.
+      if (channel == 2 || channel == 9)
+      {
+         if (ParseInvariantDecimal(value, out decimal number))
+         {
+            if (channel == 2)
+            {
+               dic小节缩放[measure] = (float)number;
+            }
+            else
+            {
+               dic基础节拍[measure] = (int)number;
+            }
+         }
+         return true;
+      }
       if (TryResolveChannel(channel, out int lane, out bool isBehind))
       {
          string text = value.Replace("\t", "");
