@@ -503,10 +503,12 @@ namespace DTXEditor
 
         public void 选择模式()
         {
+            SelectModeButton_Click(this, null);
         }
 
         public void 编辑模式()
         {
+            EditModeButton_Click(this, null);
         }
 
         public void t设置UndoRedo的GUI启用禁用状态()
@@ -685,8 +687,8 @@ namespace DTXEditor
             // 检查是否按下了 Ctrl + a 选择所有
             else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.A)
             {
-                // Select-all always works through the selection manager; in edit mode the switch
-                // call here runs first but has an empty body.
+                // Select-all always works through the selection manager; in edit mode it switches
+                // to select mode first.
                 if (主管理器.当前编辑器模式 == 编辑器模式.编辑模式)
                 {
                     选择模式();
