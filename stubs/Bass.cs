@@ -255,6 +255,20 @@ namespace Un4seen.Bass.AddOn.Mix
 
     public static class BassMix
     {
+        /// <summary>
+        /// The channel, when it is plugged into a mixer; otherwise null and a handle error.
+        /// </summary>
+        private static StandInChannel InMixer(int handle)
+        {
+            var channel = Bass.Find(handle);
+            if (channel == null || channel.Mixer == 0)
+            {
+                Bass.Fail(BASSError.BASS_ERROR_HANDLE);
+                return null;
+            }
+            return channel;
+        }
+
         public static int BASS_Mixer_StreamCreate(int freq, int chans, BASSFlag flags) => Bass.Create(freq, chans, flags);
 
         public static bool BASS_Mixer_StreamAddChannel(int handle, int channel, BASSFlag flags)
@@ -275,10 +289,10 @@ namespace Un4seen.Bass.AddOn.Mix
 
         public static bool BASS_Mixer_ChannelRemove(int handle)
         {
-            var channel = Bass.Find(handle);
-            if (channel == null || channel.Mixer == 0)
+            var channel = InMixer(handle);
+            if (channel == null)
             {
-                return Bass.Fail(BASSError.BASS_ERROR_HANDLE);
+                return false;
             }
             lock (Bass.Lock)
             {
@@ -304,10 +318,10 @@ namespace Un4seen.Bass.AddOn.Mix
 
         public static bool BASS_Mixer_ChannelPlay(int handle)
         {
-            var channel = Bass.Find(handle);
-            if (channel == null || channel.Mixer == 0)
+            var channel = InMixer(handle);
+            if (channel == null)
             {
-                return Bass.Fail(BASSError.BASS_ERROR_HANDLE);
+                return false;
             }
             lock (Bass.Lock)
             {
@@ -318,10 +332,10 @@ namespace Un4seen.Bass.AddOn.Mix
 
         public static bool BASS_Mixer_ChannelSetEnvelope(int handle, BASSMIXEnvelope type, BASS_MIXER_NODE[] nodes, int count)
         {
-            var channel = Bass.Find(handle);
-            if (channel == null || channel.Mixer == 0)
+            var channel = InMixer(handle);
+            if (channel == null)
             {
-                return Bass.Fail(BASSError.BASS_ERROR_HANDLE);
+                return false;
             }
             lock (Bass.Lock)
             {
@@ -334,10 +348,10 @@ namespace Un4seen.Bass.AddOn.Mix
 
         public static bool BASS_Mixer_ChannelSetPosition(int handle, long pos, BASSMode mode)
         {
-            var channel = Bass.Find(handle);
-            if (channel == null || channel.Mixer == 0)
+            var channel = InMixer(handle);
+            if (channel == null)
             {
-                return Bass.Fail(BASSError.BASS_ERROR_HANDLE);
+                return false;
             }
             lock (Bass.Lock)
             {
