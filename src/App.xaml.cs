@@ -15,6 +15,8 @@ namespace DTXEditor
             // The MIDI reader asks for code pages 932, 51932 and 50220.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             global::Startup.StartupHelper.Initialize();
+            // Number boxes bound with UpdateSourceTrigger=PropertyChanged keep what is typed ("1.", "0").
+            FrameworkCompatibilityPreferences.KeepTextBoxDisplaySynchronizedWithTextProperty = false;
 
             var app = new App();
             app.InitializeComponent();

@@ -913,6 +913,7 @@ namespace DTXEditor.Source
                         {
                             originMeasure.音符列表.RemoveAt( i );
                             n.轨道编号0至 = (int)futureTrack;
+                            n.通道编号00至FF = n.是里面 ? mco.轨道列表[ futureTrack ].通道编号_里00至FF : mco.轨道列表[ futureTrack ].通道编号_表00至FF;
                             n.位置Grid = (int)futureMeasurePosition;
                             futureMeasure.音符列表.Add( n );
 
@@ -953,6 +954,7 @@ namespace DTXEditor.Source
                         {
                             originMeasure.音符列表.RemoveAt( i );
                             n.轨道编号0至 = (int)futureTrack;
+                            n.通道编号00至FF = n.是里面 ? mco.轨道列表[ futureTrack ].通道编号_里00至FF : mco.轨道列表[ futureTrack ].通道编号_表00至FF;
                             n.位置Grid = (int)futureMeasurePosition;
                             futureMeasure.音符列表.Add( n );
 

@@ -65,6 +65,7 @@ namespace DTXEditor.Source
                         _ownerWindow._主窗体.t设置UndoRedo的GUI启用禁用状态();
                         // The assignment is written only after the undo node is recorded.
                         轨道.轨道分配音符_表0或1至1295 = WAV序号;
+                        _ownerWindow.需要保存 = true;
                     }
                 }
                 else
@@ -81,6 +82,7 @@ namespace DTXEditor.Source
                         _ownerWindow.撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
                         _ownerWindow._主窗体.t设置UndoRedo的GUI启用禁用状态();
                         轨道.轨道分配音符_里0或1至1295 = WAV序号;
+                        _ownerWindow.需要保存 = true;
                     }
                 }
             }

@@ -128,7 +128,7 @@ public class C主管理器 : IDisposable
     /// <summary>
     /// The AVI range is narrower than the BMP and WAV ranges, as the trailing note says.
     /// </summary>
-    public int 当前选中的WAV_BMP_AVI列表行编号0至1294 = 0;    // #00001～   // 0～1294 (AVI: 0000～0295 / BMP: 0000～1294 / WAV: 0000～1294(001～ZZZ)
+    public int 当前选中的WAV_BMP_AVI列表行编号0至1294 = 1;    // #00001～   // 0～1294 (AVI: 0000～0295 / BMP: 0000～1294 / WAV: 0000～1294(001～ZZZ)
     public int 当前粒度_4to64or0; // 4 8 12 16 24 32 48 64 or 0 (粒度_auto)
     public int 当前缩放倍率 = 1;   // 1, 2, 4, ...
 
@@ -401,6 +401,8 @@ public class C主管理器 : IDisposable
         list = null;
 
         _主窗体.t设置UndoRedo的GUI启用禁用状态();
+        _画布.重置滚动条高度并停留在当前位置();
+        _画布.InvalidateVisual();
     }
 
     public void t小节长度更改_小节单位(int 小节编号, float 倍率, int 基础节拍 = 8)
@@ -666,7 +668,7 @@ public class C主管理器 : IDisposable
         if (measure != null)
         {
             var tempHeader = measure.Header.ToString();
-            tempHeader = System.Text.RegularExpressions.Regex.Replace(tempHeader, @"\#\d{3}", "#" + LaneName + ")");
+            tempHeader = System.Text.RegularExpressions.Regex.Replace(tempHeader, @"\#\d{3}", "#" + barNumStr);
             measure.Header = tempHeader;
         }
 
