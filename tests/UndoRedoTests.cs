@@ -76,6 +76,21 @@ public class UndoRedoTests
     }
 
     [Fact]
+    public void ClearingDropsEveryStepAndAnOpenTransaction()
+    {
+        var mgr = new CUndoRedoMgr();
+        mgr.t添加节点(Cell(new List<string>(), 1));
+        mgr.t开始事务记录();
+        mgr.t添加节点(Cell(new List<string>(), 2));
+
+        mgr.t清空();
+        mgr.t添加节点(Cell(new List<string>(), 3));
+
+        Assert.Equal(1, mgr.当前总节点数);
+        Assert.Equal(1, mgr.可Undo次数);
+    }
+
+    [Fact]
     public void ACellThrowsWhenItHasNoDelegate()
     {
         var cell = new CUndoRedoCell<int>(null, null, null, 1, 2);

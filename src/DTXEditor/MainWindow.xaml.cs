@@ -376,7 +376,7 @@ namespace DTXEditor
             // 退出
             private void 退出_Click(object a, RoutedEventArgs b)
             {
-            System.Windows.Application.Current.Shutdown();
+            Close();
         }
 
         // 打开文件夹

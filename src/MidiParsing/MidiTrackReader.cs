@@ -86,7 +86,7 @@ namespace MidiParsing
                     int data1 = (int)this.Data[position + deltaLength + 1];
                     int data2 = (int)this.Data[position + deltaLength + 2];
                     eventLength = 3;
-                    if (status >= 192 && status < 223)
+                    if (status >= 192 && status <= 223)
                     {
                         eventLength = 2;
                     }
@@ -198,14 +198,14 @@ namespace MidiParsing
                             eventLength = 5;
                             break;
                         default:
-                            if (!this.HasBytes(position + deltaLength + 3, 1))
+                            if (!this.HasBytes(position + deltaLength + 2, 1))
                             {
                                 eventLength = 0;
                                 break;
                             }
                             // The length is read from a single byte here, so this only steps
                             // correctly over bodies shorter than 128 bytes.
-                            eventLength = 3 + (int)this.Data[position + deltaLength + 3];
+                            eventLength = 3 + (int)this.Data[position + deltaLength + 2];
                             break;
                     }
                 }

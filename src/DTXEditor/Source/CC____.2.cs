@@ -43,6 +43,7 @@ namespace DTXEditor.Source
 		public String 音频文件路径 { get => m音频文件路径; set => m音频文件路径 = value; }
 
 		public void 初始化() {
+			BPM字典.Clear();
 			t全トラックを初期化();
 			t全小節を初期化();
 

@@ -169,8 +169,9 @@ namespace DTXEditor.Source
 
             foreach (var wav信息 in 当前DTX文件列表)
             {
-                // Sample file names are resolved relative to the chart file's own folder.
-                string 完整路径 = Path.Combine(Path.GetDirectoryName(当前DTX文件._文件路径)!, wav信息.文件名);
+                // Sample file names are resolved relative to the chart file's own folder, or as they are
+                // for a chart that was never saved.
+                string 完整路径 = Path.Combine(Path.GetDirectoryName(当前DTX文件._文件路径) ?? "", wav信息.文件名);
                 var 加载任务 = Task.Run(() =>
                 {
                     // The note number becomes the key, so two WAV entries with the same number

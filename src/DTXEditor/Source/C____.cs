@@ -215,6 +215,7 @@ public class C主管理器 : IDisposable
 
         // 各数値の初期化
         谱面管理.初始化();
+        撤销重做管理.t清空();
         当前打开的文件 = new DTX文件(谱面管理, null);
 
         // The seed BPM for new BPM chips follows the initial BPM of the file.
@@ -245,6 +246,7 @@ public class C主管理器 : IDisposable
         // The score data is reset before the new file object is built, because DTX输入 fills the
         // score through 谱面管理.
         谱面管理.初始化();
+        撤销重做管理.t清空();
 
         // DTXデータ構造に変換する
         当前打开的文件 = new DTX文件(谱面管理, fullPath);

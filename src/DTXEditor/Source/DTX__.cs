@@ -132,6 +132,8 @@ public class DTX文件
       }
 
       自由输入内容 += freeText.ToString();
+      // An opened chart has at least the ten bars (0 to 9) that a new chart starts with.
+      根据小节编号获取或创建小节(9);
       // Order matters: notes are sorted and repositioned, scale and beat are carried forward, and
       // direct tempos are converted before the chart is handed to the chart manager.
       SortNotesInMeasures();
@@ -919,10 +921,11 @@ public class DTX文件
          }
          return true;
       }
-      // A channel with no lane assigned is kept as a note line in the free text so that it
-      // survives a round trip. Returns true so the caller does not store the line a second time.
+      // A channel with no lane assigned is kept in the free text as the writer writes note lines,
+      // so that it survives a round trip. Returns true so the caller does not store the line a
+      // second time.
       StringBuilder stringBuilder = new StringBuilder();
-      stringBuilder.Append("#" + CC变换.小节编号转为三字符返回(measure) + CC变换.数值转为两位十六进制数(channel) + ":" + value);
+      stringBuilder.Append(构造源代码行(measure, channel, value));
       if (!string.IsNullOrEmpty(comment))
       {
          stringBuilder.Append(" ;" + comment);
