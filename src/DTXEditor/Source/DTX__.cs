@@ -58,8 +58,9 @@ public class DTX文件
       // "Bemuse" marker.
       全部内容 = 全部内容.TrimStart([' ', '\n', '\r']);
       // Line endings are reduced to '\n' and tabs to spaces, because the readers below only
-      // recognise those characters.
-      全部内容 = 全部内容.Replace(Environment.NewLine, "\n").Replace('\t', ' ');
+      // recognise those characters. A closing '\n' lets them finish a last line that has none,
+      // since each of them fails when the text runs out.
+      全部内容 = 全部内容.Replace(Environment.NewLine, "\n").Replace('\t', ' ') + "\n";
       string firstLine = "";
       int lineEnd = 全部内容.IndexOf('\n');
       if (lineEnd >= 0)
@@ -1137,8 +1138,7 @@ public class DTX文件
       {
          return false;
       }
-      // A trailing comment on the last line with no newline returns false, and the caller then
-      // drops that whole line.
+      // DTX输入 ends the text with a newline, so a comment on the last line is read whole.
       while (enumerator.Current != '\n')
       {
          builder.Append(enumerator.Current);
