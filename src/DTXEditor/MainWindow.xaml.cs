@@ -115,18 +115,29 @@ namespace DTXEditor
                             主管理器.保存曲谱(savePath);
                             主管理器.需要保存 = false;
                         }
-                        catch (IOException ex)
+                        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
                         {
-                            // A failed save is reported but closing is not cancelled, so the
-                            // window still closes after the message.
+                            // A failed save is reported and closing is cancelled, so the edits
+                            // are not lost.
                             System.Windows.MessageBox.Show(ResourceStrings.Lookup.DecryptString(unchecked(223799936 + -1716287283) ^ -1492487761) + ex.Message, ResourceStrings.Lookup.DecryptString(93967819 ^ 93968177), MessageBoxButton.OK, MessageBoxImage.Error);
+                            e.Cancel = true;
+                            return;
                         }
                     }
                     else
                     {
-                        // Unlike the branch above, an IOException here is not caught and
-                        // propagates out of the closing handler.
-                        主管理器.保存曲谱(主管理器.当前打开的文件._文件路径);
+                        // A failed save, such as a locked or read-only file, is handled as in
+                        // the branch above.
+                        try
+                        {
+                            主管理器.保存曲谱(主管理器.当前打开的文件._文件路径);
+                        }
+                        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+                        {
+                            System.Windows.MessageBox.Show(ResourceStrings.Lookup.DecryptString(unchecked(223799936 + -1716287283) ^ -1492487761) + ex.Message, ResourceStrings.Lookup.DecryptString(93967819 ^ 93968177), MessageBoxButton.OK, MessageBoxImage.Error);
+                            e.Cancel = true;
+                            return;
+                        }
                     }
                 }
                 else if (result == System.Windows.MessageBoxResult.Cancel)
@@ -276,10 +287,9 @@ namespace DTXEditor
                     // 定位到选中文件的目录
                     FileList.LoadDirectory(Path.GetDirectoryName(filePath));
                     CC通用.SaveOpenDirectory(Path.GetDirectoryName(filePath));
+                    上次打开的目录 = Path.GetDirectoryName(filePath);
 
-                    // This uses the folder remembered at startup, not the folder just saved above,
-                    // so the trimmed name is relative to the older folder until the window is
-                    // recreated.
+                    // The name is trimmed against the folder just opened, the root of the tree.
                     当前曲谱显示名 = (string.IsNullOrEmpty(上次打开的目录) ? filePath : filePath.Replace(上次打开的目录, "")).Trim('\\');
 
                     刷新应用程序标题();
@@ -327,7 +337,7 @@ namespace DTXEditor
                 // 重置保存标记
                 主管理器.需要保存 = false;
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
             {
                 System.Windows.MessageBox.Show(ResourceStrings.Lookup.DecryptString(-1201641499 ^ -1201642233) + ex.Message, ResourceStrings.Lookup.DecryptString(unchecked(1562886787 + -1295466212) ^ 267420005), MessageBoxButton.OK, MessageBoxImage.Error);
             }
@@ -361,7 +371,7 @@ namespace DTXEditor
                     // 重置保存标记
                     主管理器.需要保存 = false;
                 }
-                catch (IOException ex)
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
                 {
                     System.Windows.MessageBox.Show(ResourceStrings.Lookup.DecryptString(2113057067 << 4 ^ -550825902) + ex.Message, ResourceStrings.Lookup.DecryptString(-1285274407 ^ -1285274077), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
@@ -395,6 +405,7 @@ namespace DTXEditor
                 string folderPath = folderDialog.SelectedPath;
                 FileList.LoadDirectory(folderPath);
                 CC通用.SaveOpenDirectory(folderPath);
+                上次打开的目录 = folderPath;
             }
         }
 

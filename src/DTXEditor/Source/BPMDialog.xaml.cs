@@ -25,12 +25,13 @@ namespace DTXEditor.Source
 			get => this.checkBox后续小节.IsChecked ?? false;
 		}
 
-		public int 分音符数
+		public float 分音符数
 		{
 			get
 			{
-				// Falls back to 4 when the combo box text is not an integer.
-				return int.TryParse( this.comboBox分音符.Text, out int result) ? result : 4;
+				// Read as a number, so a fraction such as "3.5" that the constructor shows for a bar
+				// length of 0.875 is kept. Falls back to 4 when the text is not a number.
+				return float.TryParse( this.comboBox分音符.Text, out float result) ? result : 4;
 			}
 		}
 

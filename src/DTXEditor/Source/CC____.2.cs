@@ -383,7 +383,8 @@ namespace DTXEditor.Source
 				// list may change. The loop iterates over a ToList snapshot. On a normal track, a
 				// removal sets 削除成功 to false so the scan runs again, and every note stacked on the
 				// same track and row is removed. Each removed note gets its own undo node, holding
-				// a copy taken before removal, inside one transaction.
+				// a copy taken before removal, and a flipped 拍子 note a flip node, inside one
+				// transaction.
 				int 拍子トラック番号 = this.获取轨道编号从名称( "拍子" );
 				do {
 					削除成功 = true;
@@ -395,11 +396,11 @@ namespace DTXEditor.Source
 							Chip.复制自( 音符 );
 
 							CChipUndoRedo undoRedo = new CChipUndoRedo( delBar.小节编号0至3599, Chip );
-							this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.ChipDeleteUndo ), new DGRedoExecute<CChipUndoRedo>( this.ChipDeleteRedo ), undoRedo, undoRedo ) );
 							//-----------------
 
 							if ( 音符.轨道编号0至 != 拍子トラック番号 ) {
 								// 通常のChipトラックでの処理
+								this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.ChipDeleteUndo ), new DGRedoExecute<CChipUndoRedo>( this.ChipDeleteRedo ), undoRedo, undoRedo ) );
 								delBar.音符列表.Remove( 音符 );
 								削除成功 = false;
 							} else {
@@ -407,9 +408,11 @@ namespace DTXEditor.Source
 								Int32 インデックス = delBar.音符列表.IndexOf( 音符 );
 
 								// Notes on the 拍子 track are not removed. Their channel and 是里面
-								// flag are switched in place, and the do loop ends after that
-								// single note.
-								音符.通道编号00至FF = ( 音符.是里面 ) ? 0xF3 : 0xF8;
+								// flag are switched in place, as 音符表里反转Redo does, and the do loop
+								// ends after that single note.
+								CChipPositionUndoRedo l = new CChipPositionUndoRedo( delBar.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
+								this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipPositionUndoRedo>( null, this.音符表里反转Undo, this.音符表里反转Redo, l, l ) );
+								音符.通道编号00至FF = ( 音符.是里面 ) ? 0xF8 : 0xF3;
 								音符.是里面 = !音符.是里面;
 								delBar.音符列表[ インデックス ] = 音符;
 							}

@@ -1266,10 +1266,11 @@ namespace DTXEditor.Source
                             continue;
 
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, note.值1至1295 );
-                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
-
                         // Matches are added to the current selection. Notes that were already
-                        // selected still get a selection undo node.
+                        // selected get no undo node, so undoing the search keeps them selected.
+                        if ( !note.已选择 )
+                            mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+
                         note.已选择 = true;
                         count++;
                     }

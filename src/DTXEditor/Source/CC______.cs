@@ -35,6 +35,12 @@ namespace DTXEditor.Source
             // UpdateSelection uses the same threshold, so the two must stay in step.
             if(e.GetPosition(_ownerWindow._画布).Y < (CC谱面管理.轨道分配音符显示高度点 + 10))
             {
+                // 鼠标指针不在任何轨道上
+                if(n鼠标指针所处的轨道Index == -1)
+                {
+                    return;
+                }
+
                 CC轨道 轨道 = _谱面管理.轨道列表[n鼠标指针所处的轨道Index];
 
                 // 节奏(Beat)音轨不分配音符
@@ -249,9 +255,10 @@ namespace DTXEditor.Source
         private void _向同一音轨贴附新的游标(MouseButtonEventArgs e)
         {
             #region
-            // A zero-size rectangle means the pointer was not over a cell, so the click does
-            // nothing.
-            if(_显示音符虚线边框.Width > 0 && _显示音符虚线边框.Height > 0)
+            // A zero-size rectangle means the pointer was not over a cell, and lane -1 that it is
+            // beside every lane (the rectangle is then clamped to lane 0 but not drawn), so the
+            // click does nothing.
+            if(_显示音符虚线边框.Width > 0 && _显示音符虚线边框.Height > 0 && n鼠标指针所处的轨道Index != -1)
             {
                 if(e.ChangedButton == MouseButton.Left &&
                     e.LeftButton == MouseButtonState.Released)

@@ -336,7 +336,7 @@ public class C主管理器 : IDisposable
         // 倍率変更 小節単位
         for (int i = 开始; i <= 结束; i++)
         {
-            var 小节 = 谱面管理.获取小节(开始);
+            var 小节 = 谱面管理.获取小节(i);
             if (小节 == null) return;
 
             // Bar lengths are handled in grid units of 192 per scale of 1.0, rounded to the
@@ -826,13 +826,13 @@ public class C主管理器 : IDisposable
                         CC音符 data = new();
                         data.复制自(N内部で使うchip);
                         CChipUndoRedo chipRedo = new(CBarTemp.小节编号0至3599, data);
-                        撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(null,
-                                                   谱面管理.ChipDeleteUndo,
-                                                   谱面管理.ChipDeleteRedo,
-                                                   chipRedo, chipRedo));
 
                         if (N内部で使うchip.轨道编号0至 != n指定小节内の削除する特殊レーン番号)
                         {
+                            撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(null,
+                                                       谱面管理.ChipDeleteUndo,
+                                                       谱面管理.ChipDeleteRedo,
+                                                       chipRedo, chipRedo));
                             CBarTemp.音符列表.Remove(N内部で使うchip);
                             isFinish = false;
                             bChanged = true;
@@ -846,8 +846,10 @@ public class C主管理器 : IDisposable
                         // Check if this index has already been updated
                         if (!updatedIndices.Contains(index))
                         {
-                            // Update the chip being used
-                            N内部で使うchip.通道编号00至FF = N内部で使うchip.是里面 ? 243 : 248;
+                            // Update the chip being used; the flip is recorded as 谱面管理.删除音符 records it
+                            CChipPositionUndoRedo l = new(CBarTemp.小节编号0至3599, N内部で使うchip.轨道编号0至, N内部で使うchip.位置Grid, N内部で使うchip.值1至1295);
+                            撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipPositionUndoRedo>(null, 谱面管理.音符表里反转Undo, 谱面管理.音符表里反转Redo, l, l));
+                            N内部で使うchip.通道编号00至FF = N内部で使うchip.是里面 ? 248 : 243;
                             N内部で使うchip.是里面 = !N内部で使うchip.是里面;
                             CBarTemp.音符列表[index] = N内部で使うchip; // Update the chip in the list directly
 

@@ -95,14 +95,15 @@ namespace DTXEditor.Source.CustomControl
             // Runs only when the height changed, and keeps the same fraction of distance from the
             // bottom. For example, ScrollableHeight 1000, offset 600 and placeholder 1500 give a
             // bottom length of 600. With total 3000 and viewport 500, the new scrollable height is
-            // 2500 and the offset becomes 2500 - 600/3000*2500 = 2000.
+            // 2500 and the offset becomes 2500 - 600/3000*2500 = 2000. A chart that fitted whole
+            // (ScrollableHeight 0) was seen from its bottom, so the bottom stays in view.
             if (滚动条占位符.Height != totalHeight)
             {
                 //200530这里动态调整滚动条高度的方式，查看能否保持在原本的滚动条位置
 
                 //这边引入计算当前高度变化，直接重置滚动条会导致规格变化
                 //获取滚动条滚动这里的高度
-                double OriginBottomLength = (垂直滚动条.ScrollableHeight - 垂直滚动条.VerticalOffset) / 垂直滚动条.ScrollableHeight * 滚动条占位符.Height;
+                double OriginBottomLength = 垂直滚动条.ScrollableHeight > 0 ? (垂直滚动条.ScrollableHeight - 垂直滚动条.VerticalOffset) / 垂直滚动条.ScrollableHeight * 滚动条占位符.Height : 0;
                 double NewScrollableHeight = totalHeight - 垂直滚动条.ViewportHeight;
                 double NewOffset = NewScrollableHeight - OriginBottomLength / totalHeight * NewScrollableHeight;
 

@@ -66,7 +66,9 @@ namespace DTXEditor.Source.CustomControl
             {
                 Path = path,
                 NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite,
-                Filter = "*.dtx",
+                // Every name, so that folders are seen too; the refresh shows only folders and
+                // .dtx files.
+                Filter = "*.*",
                 IncludeSubdirectories = true
             };
 
