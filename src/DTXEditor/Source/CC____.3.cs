@@ -113,8 +113,8 @@ namespace DTXEditor.Source
 
                     try
                     {
-                        f = 临时声音.添加到混音器();
-                        if (f == false)
+                        f = !临时声音.添加到混音器();
+                        if (f)
                         {
                             临时声音.释放资源(true);
                             _音频播放器.TryRemove(a, out _);

@@ -41,6 +41,7 @@ namespace DTXEditor.Source
         private int 中间演奏WAV编号;       // 用于从中间开始演奏，存储演奏的WAV编号
         private CancellationTokenSource 取消令牌源; // 用于控制游戏循环的取消令牌源
         private bool 从中间播放BGM; // 是否从中间播放背景音乐
+        private bool 音频加载中; // 开始演奏后、音频加载完成前为true
 
 
         private double 播放速度倍数 = 1.0;              // 播放速度倍数
@@ -71,7 +72,7 @@ namespace DTXEditor.Source
 
         public void 从中间开始游戏(DTX文件 当前DTX文件,double 滚动位置Grid)
         {
-            if (!_游戏运行中 && !已释放资源 && 当前DTX文件 != null) // 避免启动多个线程，和反复启动线程
+            if (!_游戏运行中 && !音频加载中 && !已释放资源 && 当前DTX文件 != null) // 避免启动多个线程，和反复启动线程
             {
                 if (_暂停中)
                 {
@@ -165,10 +166,12 @@ namespace DTXEditor.Source
                     // passed.
                     从中间开始演奏Grid = 已演奏时间 - 前面演奏的小节长度;
                     // Play state is set only inside the completion callback. Until audio loading
-                    // finishes, the game counts as not running, so a second start call is not
-                    // blocked by the running check.
+                    // finishes, the game counts as not running, and the loading flag blocks a
+                    // second start call instead.
+                    音频加载中 = true;
                     音频管理.加载所有音频(当前DTX文件 , () =>
                     {
+                        音频加载中 = false;
                         _游戏运行中 = true;
                         游戏开始时间 = DateTime.Now; // 记录游戏开始时间
 

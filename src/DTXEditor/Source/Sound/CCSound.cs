@@ -101,6 +101,7 @@ namespace DTXEditor.Source.Sound
                 if (this.dbFXPlaySpeed != value)
                 {
                     // 播放速度已更改
+                    int 变更前channel = this.hBassStream;
                     this.dbFXPlaySpeed = value;
                     // Speeds within 0.001 of 1.0 count as 1x, so 1.0005 still uses the original
                     // stream. This is set before the channel is chosen below, because hBassStream
@@ -121,6 +122,17 @@ namespace DTXEditor.Source.Sound
                             // 通过改变采样率改变播放速度
                             // 仅在bUseOSTimer=false时有效，本类未使用。
                             Bass.BASS_ChannelSetAttribute(channel, BASSAttribute.BASS_ATTRIB_FREQ, (float)(this.dbFXPlaySpeed * this.FX加工前の音本来のサンプリングレート));  // 100～100000
+                        }
+                        // A switch between the original and the tempo stream hands the volume on,
+                        // and a playing sound goes on in the new channel while the old one pauses.
+                        if (channel != 变更前channel)
+                        {
+                            this.nVolume = this.nVolumeValue;
+                            if ((BassMix.BASS_Mixer_ChannelFlags(变更前channel, BASSFlag.BASS_DEFAULT, BASSFlag.BASS_DEFAULT) & BASSFlag.BASS_STREAM_PRESCAN) == 0)
+                            {
+                                BassMix.BASS_Mixer_ChannelFlags(变更前channel, BASSFlag.BASS_STREAM_PRESCAN, BASSFlag.BASS_STREAM_PRESCAN);
+                                this.播放声音();
+                            }
                         }
                     }
                 }
@@ -281,13 +293,13 @@ namespace DTXEditor.Source.Sound
             int channel = this.hBassStream;
             float volume = this.nVolumeValue / 100.0f;
 
-            // The current volume sits at position 0 and falls to 0 at decayTimeMs × 1000; the
-            // default 150 gives 150000. nVolume itself is unchanged, so setting it again replaces
-            // the fade envelope.
+            // The current volume sits at position 0 and falls to 0 after decayTimeMs, in the
+            // channel's bytes; the default 150 on a 44100 Hz stereo float stream gives 52920.
+            // nVolume itself is unchanged, so setting it again replaces the fade envelope.
             var points = new BASS_MIXER_NODE[]
             {
                 new BASS_MIXER_NODE(0, volume),
-                new BASS_MIXER_NODE(decayTimeMs * 1000, 0)
+                new BASS_MIXER_NODE(Bass.BASS_ChannelSeconds2Bytes(channel, decayTimeMs / 1000.0), 0)
             };
             if (!BassMix.BASS_Mixer_ChannelSetEnvelope(channel, BASSMIXEnvelope.BASS_MIXER_ENV_VOL, points, points.Length))
             {
@@ -346,8 +358,9 @@ namespace DTXEditor.Source.Sound
         {
             if (this.hBassSongStream != 0 || this.hBassFxStream != 0)
             {
-                // Removes from the mixer only the handle that is current at this speed.
-                BassMix.BASS_Mixer_ChannelRemove(this.hBassStream);
+                // Both streams were added to the mixer, so both are removed.
+                BassMix.BASS_Mixer_ChannelRemove(this.hBassSongStream);
+                BassMix.BASS_Mixer_ChannelRemove(this.hBassFxStream);
 
                 // 当freeStream=true时，同时释放bassStream
                 if (freeStream)
