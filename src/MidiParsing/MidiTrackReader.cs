@@ -203,9 +203,10 @@ namespace MidiParsing
                                 eventLength = 0;
                                 break;
                             }
-                            // The length is read from a single byte here, so this only steps
-                            // correctly over bodies shorter than 128 bytes.
-                            eventLength = 3 + (int)this.Data[position + deltaLength + 2];
+                            // The length is a variable-length value, as for the text events, so
+                            // a body of 128 bytes or more is stepped over whole.
+                            this.ReadVariableLength(position + deltaLength + 2, out int bodyLengthBytes, out metaLength);
+                            eventLength = 2 + bodyLengthBytes + (int)metaLength;
                             break;
                     }
                 }
