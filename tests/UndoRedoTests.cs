@@ -1,5 +1,4 @@
 using DTXEditor.Source.UndoRedo;
-using Tmpyf77qJ54wZjOvSGm;
 using Xunit;
 
 namespace DTXEditor.Tests;

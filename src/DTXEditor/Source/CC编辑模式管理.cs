@@ -67,7 +67,7 @@ namespace DTXEditor.Source
                         CLaneUndoRedo after = new CLaneUndoRedo(轨道, WAV序号, false);
                         // Both the old and the new value are captured before the assignment is
                         // written, so undo can restore the earlier value.
-                        _ownerWindow.撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
+                        _ownerWindow.撤销重做管理.t添加节点(new CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
                         _ownerWindow._主窗体.t设置UndoRedo的GUI启用禁用状态();
                         // The assignment is written only after the undo node is recorded.
                         轨道.轨道分配音符_表0或1至1295 = WAV序号;
@@ -85,7 +85,7 @@ namespace DTXEditor.Source
                     {
                         CLaneUndoRedo before = new CLaneUndoRedo(轨道, 轨道.轨道分配音符_里0或1至1295, true);
                         CLaneUndoRedo after = new CLaneUndoRedo(轨道, WAV序号, true);
-                        _ownerWindow.撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
+                        _ownerWindow.撤销重做管理.t添加节点(new CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
                         _ownerWindow._主窗体.t设置UndoRedo的GUI启用禁用状态();
                         轨道.轨道分配音符_里0或1至1295 = WAV序号;
                         _ownerWindow.需要保存 = true;

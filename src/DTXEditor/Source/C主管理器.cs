@@ -381,7 +381,7 @@ public class C主管理器 : IDisposable
                     CC音符 data = new();
                     data.复制自(N);
                     CChipUndoRedo chipUndoRedo = new(b.小节编号0至3599, data);
-                    撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(null, 谱面管理.ChipDeleteUndo, 谱面管理.ChipDeleteRedo, chipUndoRedo, chipUndoRedo));
+                    撤销重做管理.t添加节点(new CUndoRedoCell<CChipUndoRedo>(null, 谱面管理.ChipDeleteUndo, 谱面管理.ChipDeleteRedo, chipUndoRedo, chipUndoRedo));
                     b.音符列表.RemoveAt(j);
                     j = -1;
                 }
@@ -417,7 +417,7 @@ public class C主管理器 : IDisposable
         // given to the command in that order, so undo restores the current value.
         CBarUndoRedo CBarUndoRedo新 = new(小节.小节编号0至3599, 小节.小节缩放);
         CBarUndoRedo CBarUndoRedo旧 = new(小节.小节编号0至3599, 倍率);
-        撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CBarUndoRedo>(
+        撤销重做管理.t添加节点(new CUndoRedoCell<CBarUndoRedo>(
             null,
             谱面管理.t小节长度变更Undo,
             谱面管理.t小节长度变更Redo,
@@ -436,7 +436,7 @@ public class C主管理器 : IDisposable
                 CC音符 data = new CC音符();
                 data.复制自(N);
                 CChipUndoRedo chipRedo = new(小节.小节编号0至3599, data);
-                撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(
+                撤销重做管理.t添加节点(new CUndoRedoCell<CChipUndoRedo>(
                     null,
                     谱面管理.ChipDeleteUndo,
                     谱面管理.ChipDeleteRedo,
@@ -689,7 +689,7 @@ public class C主管理器 : IDisposable
     {
         // Insertion is recorded as one node outside a transaction, with the insertion bar number
         // as both the undo and redo argument.
-        撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<int>(null, 谱面管理.t小节插入Undo, 谱面管理.t小节插入Redo, n插入位置的小节编号, n插入位置的小节编号));
+        撤销重做管理.t添加节点(new CUndoRedoCell<int>(null, 谱面管理.t小节插入Undo, 谱面管理.t小节插入Redo, n插入位置的小节编号, n插入位置的小节编号));
 
         int 小节插入シフト数 = 1;
 
@@ -731,14 +731,14 @@ public class C主管理器 : IDisposable
             CC音符 data = new();
             data.复制自(CBarTemp.音符列表[0]);
             CChipUndoRedo chipRedo = new(CBarTemp.小节编号0至3599, data);
-            撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(null,
+            撤销重做管理.t添加节点(new CUndoRedoCell<CChipUndoRedo>(null,
                                        谱面管理.ChipDeleteUndo,
                                        谱面管理.ChipDeleteRedo,
                                        chipRedo, chipRedo));
             CBarTemp.音符列表.RemoveAt(0);
         }
 
-        撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<int>(null, 谱面管理.t小节删除Undo, 谱面管理.t小节删除Redo, n删除位置的小节编号, n删除位置的小节编号));
+        撤销重做管理.t添加节点(new CUndoRedoCell<int>(null, 谱面管理.t小节删除Undo, 谱面管理.t小节删除Redo, n删除位置的小节编号, n删除位置的小节编号));
 
         谱面管理.小节字典.Remove(n删除位置的小节编号);
 
@@ -829,7 +829,7 @@ public class C主管理器 : IDisposable
 
                         if (N内部で使うchip.轨道编号0至 != n指定小节内の削除する特殊レーン番号)
                         {
-                            撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>(null,
+                            撤销重做管理.t添加节点(new CUndoRedoCell<CChipUndoRedo>(null,
                                                        谱面管理.ChipDeleteUndo,
                                                        谱面管理.ChipDeleteRedo,
                                                        chipRedo, chipRedo));
@@ -848,7 +848,7 @@ public class C主管理器 : IDisposable
                         {
                             // Update the chip being used; the flip is recorded as 谱面管理.删除音符 records it
                             CChipPositionUndoRedo l = new(CBarTemp.小节编号0至3599, N内部で使うchip.轨道编号0至, N内部で使うchip.位置Grid, N内部で使うchip.值1至1295);
-                            撤销重做管理.t添加节点(new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipPositionUndoRedo>(null, 谱面管理.音符表里反转Undo, 谱面管理.音符表里反转Redo, l, l));
+                            撤销重做管理.t添加节点(new CUndoRedoCell<CChipPositionUndoRedo>(null, 谱面管理.音符表里反转Undo, 谱面管理.音符表里反转Redo, l, l));
                             N内部で使うchip.通道编号00至FF = N内部で使うchip.是里面 ? 248 : 243;
                             N内部で使うchip.是里面 = !N内部で使うchip.是里面;
                             CBarTemp.音符列表[index] = N内部で使うchip; // Update the chip in the list directly

@@ -400,7 +400,7 @@ namespace DTXEditor.Source
 
 							if ( 音符.轨道编号0至 != 拍子トラック番号 ) {
 								// 通常のChipトラックでの処理
-								this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.ChipDeleteUndo ), new DGRedoExecute<CChipUndoRedo>( this.ChipDeleteRedo ), undoRedo, undoRedo ) );
+								this.主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.ChipDeleteUndo ), new DGRedoExecute<CChipUndoRedo>( this.ChipDeleteRedo ), undoRedo, undoRedo ) );
 								delBar.音符列表.Remove( 音符 );
 								削除成功 = false;
 							} else {
@@ -411,7 +411,7 @@ namespace DTXEditor.Source
 								// flag are switched in place, as 音符表里反转Redo does, and the do loop
 								// ends after that single note.
 								CChipPositionUndoRedo l = new CChipPositionUndoRedo( delBar.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
-								this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipPositionUndoRedo>( null, this.音符表里反转Undo, this.音符表里反转Redo, l, l ) );
+								this.主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, this.音符表里反转Undo, this.音符表里反转Redo, l, l ) );
 								音符.通道编号00至FF = ( 音符.是里面 ) ? 0xF8 : 0xF3;
 								音符.是里面 = !音符.是里面;
 								delBar.音符列表[ インデックス ] = 音符;
@@ -462,7 +462,7 @@ namespace DTXEditor.Source
 				CC音符 Chip = new CC音符();
 				Chip.复制自( 自动生成音符 );
 				CChipUndoRedo undoRedo = new CChipUndoRedo( 配置小节.小节编号0至3599, Chip );
-				this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.t音符配置Undo ), new DGRedoExecute<CChipUndoRedo>( this.t音符配置Redo ), undoRedo, undoRedo ) );
+				this.主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipUndoRedo>( null, new DGUndoExecute<CChipUndoRedo>( this.t音符配置Undo ), new DGRedoExecute<CChipUndoRedo>( this.t音符配置Redo ), undoRedo, undoRedo ) );
 				//-----------------
 
 				Int32 最大小節編号 = this.获取最大小节编号();
@@ -475,7 +475,7 @@ namespace DTXEditor.Source
 						// Dictionary keys always equal the measure's 小节编号0至3599, so the keys above
 						// the current maximum are free and Add will not throw.
 						this.小节字典.Add( i, new CC小节( i ) );
-						this.主管理器.撤销重做管理.t添加节点( new Tmpyf77qJ54wZjOvSGm.CUndoRedoCell<int>( null, new DGUndoExecute<int>( this.t小节插入Undo ), new DGRedoExecute<int>( this.t小节插入Redo ), i, i ) );
+						this.主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<int>( null, new DGUndoExecute<int>( this.t小节插入Undo ), new DGRedoExecute<int>( this.t小节插入Redo ), i, i ) );
 					}
 				}
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using DTXEditor.Source.UndoRedo;
-using Tmpyf77qJ54wZjOvSGm;
 
 namespace DTXEditor.Source
 {

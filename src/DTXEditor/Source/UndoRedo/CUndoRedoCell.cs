@@ -1,7 +1,4 @@
-using DTXEditor.Source.UndoRedo;
-
-
-namespace Tmpyf77qJ54wZjOvSGm
+namespace DTXEditor.Source.UndoRedo
 {
     /// <summary>
     /// 在执行撤消/重做时调用所设定委托的内部类
