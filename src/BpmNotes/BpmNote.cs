@@ -16,10 +16,10 @@ internal class BpmNote : Note
         Kind = NoteKind.BPM;
     }
 
-    public override void Apply(MainWindow p, int c1)
+    public override void Apply(MainWindow mainWindow, int resolution)
     {
-        // Uses the same Tick*48/c1 scaling as positioned notes; a c1 of zero throws.
-        int num = (int)(Tick * 48) / c1;
-        p.主管理器.编辑模式管理.t配置BPM音符(num, 倍速数);
+        // Uses the same Tick*48/resolution scaling as positioned notes; a resolution of zero throws.
+        int num = (int)(Tick * 48) / resolution;
+        mainWindow.主管理器.编辑模式管理.t配置BPM音符(num, 倍速数);
     }
 }

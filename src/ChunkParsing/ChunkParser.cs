@@ -122,21 +122,21 @@ internal class ChunkParser
     /// <summary>
     /// 从指定位置以16进制的格式读取数据内容。
     /// </summary>
-    public static string FormatBytes(byte[] a, int b, int e)
+    public static string FormatBytes(byte[] bytes, int offset, int count)
     {
         // Each byte becomes a two-digit hex text plus a separator, and the trailing separator is
         // cut off at the end.
         var str = "";
-        if (e <= 0)
+        if (count <= 0)
             return "";
-        for (int i = b; i < b + e; i++)
+        for (int i = offset; i < offset + count; i++)
         {
             // Reading past the end of the array just stops early, so a short tail yields fewer
             // groups instead of throwing.
-            if (i >= a.Length)
+            if (i >= bytes.Length)
                 break;
             // 每次获取一个byte转成16进制字符串连起来最后用 - 进行拼接
-            str += a[i].ToString(Lookup.DecryptString(-610994509 ^ -610998933)) + Lookup.DecryptString(510230334 ^ 510229760);
+            str += bytes[i].ToString(Lookup.DecryptString(-610994509 ^ -610998933)) + Lookup.DecryptString(510230334 ^ 510229760);
         }
         if (str.Length == 0)
             return "";
@@ -146,19 +146,19 @@ internal class ChunkParser
     /// <summary>
     /// 从指定位置读取字节，检测编码后转换出字符串内容（无法判断时按UTF16LE处理）。
     /// </summary>
-    public static string ReadText(byte[] a, int b, int e)
+    public static string ReadText(byte[] bytes, int offset, int count)
     {
         // 进行长度检查
-        if (e <= 0) return "";
-        // 这里的byte数组应该通过new byte[e+1]来创建
-        byte[] strBytes = new byte[e + 1];
-        // The extra zero byte at index e lets DetectEncoding trim one trailing zero and lets the
+        if (count <= 0) return "";
+        // 这里的byte数组应该通过new byte[count+1]来创建
+        byte[] strBytes = new byte[count + 1];
+        // The extra zero byte at index count lets DetectEncoding trim one trailing zero and lets the
         // later Trim remove NULs.
-        for (int i = b; i < b + e; i++)
+        for (int i = offset; i < offset + count; i++)
         {
-            if (i >= a.Length)
+            if (i >= bytes.Length)
                 break;
-            strBytes[i - b] = a[i];
+            strBytes[i - offset] = bytes[i];
         }
 
         var encoding = DetectEncoding(strBytes);
@@ -173,20 +173,20 @@ internal class ChunkParser
     /// <summary>
     /// 通过指定的偏移量，按照大端格式转换出整数数据。
     /// </summary>
-    public static int ReadBigEndianInt(byte[] a, int b, int e)
+    public static int ReadBigEndianInt(byte[] bytes, int offset, int count)
     {
         // Bytes are weighted most significant first; bytes 01 E0 give 1*256 + 224 = 480. Bytes
         // beyond the array end count as nothing, so the result can be too small.
         var num = 0;
-        if (e <= 0)
+        if (count <= 0)
             return 0;
-        for (var i = b; i < b + e; i++)
+        for (var i = offset; i < offset + count; i++)
         {
-            if (i >= a.Length)
+            if (i >= bytes.Length)
                 break;
-            // With e of 4 and a first byte of 0x80 or above, the int product overflows and the
+            // With a count of 4 and a first byte of 0x80 or above, the int product overflows and the
             // result turns negative, which the caller's length check rejects.
-            num += a[i] * (int)Math.Pow(0x100, e - (i - b) - 1);
+            num += bytes[i] * (int)Math.Pow(0x100, count - (i - offset) - 1);
         }
         return num;
     }

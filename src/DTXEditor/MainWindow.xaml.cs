@@ -177,22 +177,22 @@ namespace DTXEditor
 
         #region === 键盘和鼠标按下事件 ===
 
-        private void ScrollViewer_ScrollChanged(object a, ScrollChangedEventArgs b)
+        private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             double d = this.PlaceholderRectangle.Height;
             // The offset is inverted into a grid position counted from the bottom: at
             // VerticalOffset 0 (top) the result is the full placeholder height, at the maximum
             // offset it is 0. When extent equals viewport the divisor is zero, giving NaN or
             // infinity before the int cast.
-            主管理器.谱面管理.当前乐谱下边开头的位置Grid = (int)((d - d * (b.VerticalOffset / (b.ExtentHeight - b.ViewportHeight))));
+            主管理器.谱面管理.当前乐谱下边开头的位置Grid = (int)((d - d * (e.VerticalOffset / (e.ExtentHeight - e.ViewportHeight))));
 
             if (主管理器.当前编辑器模式 == 编辑器模式.选择模式)
             {
-                主管理器.选择模式管理.检查鼠标滚轮在纵向的滚动(b.VerticalChange);
+                主管理器.选择模式管理.检查鼠标滚轮在纵向的滚动(e.VerticalChange);
             }
 
             this.DrawingCanvas.InvalidateVisual();
-            b.Handled = true;
+            e.Handled = true;
         }
 
 
@@ -246,7 +246,7 @@ namespace DTXEditor
             刷新应用程序标题();
         }
         // 新建
-        private void t快速操作_02_加载(object a, RoutedEventArgs b)
+        private void 新建_Click(object sender, RoutedEventArgs e)
         {
             // 检查是否有未保存的更改
             if (主管理器.需要保存)
@@ -267,7 +267,7 @@ namespace DTXEditor
 
         }
         // 打开文件
-        private void 打开文件_Click(object a, RoutedEventArgs b)
+        private void 打开文件_Click(object sender, RoutedEventArgs e)
         {
             OpenFileDialog openFileDialog = new OpenFileDialog
             {
@@ -301,7 +301,7 @@ namespace DTXEditor
             }
         }
         // 保存文件
-        private void 保存_Click(object a, RoutedEventArgs b)
+        private void 保存_Click(object sender, RoutedEventArgs e)
         {
             保存文件();
         }
@@ -343,7 +343,7 @@ namespace DTXEditor
             }
         }
             // 另存为
-            private void 另存为_Click(object a, RoutedEventArgs b)
+            private void 另存为_Click(object sender, RoutedEventArgs e)
             {
                 // The current path is read only to be replaced; the dialog result is always used
                 // or the method returns.
@@ -378,19 +378,19 @@ namespace DTXEditor
             }
 
             // 导入MIDI
-            private void 导入MIDI_Click(object a, RoutedEventArgs b)
+            private void 导入MIDI_Click(object sender, RoutedEventArgs e)
             {
                 new MidiImportActions.MidiImportCommands(this).ImportMidiFile();
             }
 
             // 退出
-            private void 退出_Click(object a, RoutedEventArgs b)
+            private void 退出_Click(object sender, RoutedEventArgs e)
             {
             Close();
         }
 
         // 打开文件夹
-        private void 打开文件夹_Click(object a, RoutedEventArgs b)
+        private void 打开文件夹_Click(object sender, RoutedEventArgs e)
         {
             VistaFolderBrowserDialog folderDialog = new VistaFolderBrowserDialog
             {
@@ -414,7 +414,7 @@ namespace DTXEditor
 
 
         #region ++++选择模式 编辑模式 切换 播放++++
-        private void SelectModeButton_Click(object a, RoutedEventArgs b)
+        private void SelectModeButton_Click(object sender, RoutedEventArgs e)
         {
             // Both toggles are set explicitly so exactly one mode button is checked, even when the
             // clicked one was already on.
@@ -427,7 +427,7 @@ namespace DTXEditor
             主管理器.游戏模式管理.停止游戏();
         }
 
-        private void EditModeButton_Click(object a, RoutedEventArgs b)
+        private void EditModeButton_Click(object sender, RoutedEventArgs e)
         {
             SelectModeButton.IsChecked = false;
             EditModeButton.IsChecked = true;
@@ -437,17 +437,17 @@ namespace DTXEditor
             主管理器.游戏模式管理.停止游戏();
         }
 
-        private void 播放_Click(object a, RoutedEventArgs b)
+        private void 播放_Click(object sender, RoutedEventArgs e)
         {
             主管理器.游戏模式管理.从中间开始游戏(主管理器.当前打开的文件, 主管理器.谱面管理.当前乐谱下边开头的位置Grid);
         }
 
-        private void 暂停_Click(object a, RoutedEventArgs b)
+        private void 暂停_Click(object sender, RoutedEventArgs e)
         {
             主管理器.游戏模式管理.暂停游戏();
         }
 
-        private void 停止_Click(object a, RoutedEventArgs b)
+        private void 停止_Click(object sender, RoutedEventArgs e)
         {
             主管理器.游戏模式管理.停止游戏();
         }
@@ -456,7 +456,7 @@ namespace DTXEditor
 
         #region 底部属性框 缩放框 谱面物件吸附格子大小
 
-        private void ScoreScaleComboBox_SelectionChanged(object a, System.Windows.Controls.SelectionChangedEventArgs b)
+        private void ScoreScaleComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // Zoom factor is the list index plus one, so index 0 is 1x; the measure height follows
             // it, e.g. index 2 gives 3 x 192 = 576.
@@ -464,18 +464,18 @@ namespace DTXEditor
             CC小节.标准高度Dot =  192 * 主管理器.当前缩放倍率;
 
             this.DrawingCanvas.InvalidateVisual();
-            b.Handled = true;
+            e.Handled = true;
         }
 
 
-        private void GranularityComboBox_SelectionChanged(object a, System.Windows.Controls.SelectionChangedEventArgs b)
+        private void GranularityComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
 
-            if (a is System.Windows.Controls.ComboBox comboBox && comboBox.SelectedItem is string selectedGranularity)
+            if (sender is System.Windows.Controls.ComboBox comboBox && comboBox.SelectedItem is string selectedGranularity)
             {
                 主管理器.更改粒度(selectedGranularity);
             }
-            b.Handled = true;
+            e.Handled = true;
             this.DrawingCanvas.InvalidateVisual();
         }
 
@@ -496,14 +496,14 @@ namespace DTXEditor
         /// <summary>
         /// 播放速度滑块变化事件
         /// </summary>
-        private void PlaybackSpeedSlider_ValueChanged(object a, RoutedPropertyChangedEventArgs<double> b)
+        private void PlaybackSpeedSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // ValueChanged fires during InitializeComponent when the slider gets its initial
             // value, before the manager exists, so the guard skips that call.
             if (主管理器 != null && 主管理器.游戏模式管理 != null)
             {
-                PlaySpeedLabel.Content = b.NewValue.ToString(ResourceStrings.Lookup.DecryptString(unchecked(-(1102809534)) ^ -1102809798));
-                主管理器.游戏模式管理.设置播放速度(b.NewValue);
+                PlaySpeedLabel.Content = e.NewValue.ToString(ResourceStrings.Lookup.DecryptString(unchecked(-(1102809534)) ^ -1102809798));
+                主管理器.游戏模式管理.设置播放速度(e.NewValue);
             }
         }
 
@@ -602,14 +602,14 @@ namespace DTXEditor
         /// <summary>
         /// 预防键盘快捷键触发菜单栏的热键
         /// </summary>
-        private void MainWindow_KeyDown(object a, KeyEventArgs b)
+        private void MainWindow_KeyDown(object sender, KeyEventArgs e)
         {
             // Handling F1 here stops it from reaching other handlers.
-            if (b.Key == Key.F1)
+            if (e.Key == Key.F1)
             {
-                b.Handled = true;
+                e.Handled = true;
             }
-            else if (b.Key == Key.Space)
+            else if (e.Key == Key.Space)
             {
                 // Space toggles playback: pause when running, otherwise start from the bottom of
                 // the visible score.
@@ -621,42 +621,42 @@ namespace DTXEditor
                 {
                     主管理器.游戏模式管理.从中间开始游戏(主管理器.当前打开的文件, 主管理器.谱面管理.当前乐谱下边开头的位置Grid);
                 }
-                b.Handled = true;
+                e.Handled = true;
             }
 
 
             // 检查是否按下了 Ctrl + S 保存
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.S)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.S)
             {
                 保存文件();
-                b.Handled = true;
+                e.Handled = true;
             }
             // 检查是否按下了 Ctrl + z 撤销
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.Z)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.Z)
             {
                 撤销();
-                b.Handled = true;
+                e.Handled = true;
             }
             // 检查是否按下了 Ctrl + Y 重做
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.Y)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.Y)
             {
                 重做();
-                b.Handled = true;
+                e.Handled = true;
             }
             // 检查是否按下了 Ctrl + x 剪切
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.X)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.X)
             {
                 主管理器.谱面_剪切();
-                b.Handled = true;
+                e.Handled = true;
             }
             // 检查是否按下了 Ctrl + c 复制
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.C)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.C)
             {
                 主管理器.谱面_复制();
-                b.Handled = true;
+                e.Handled = true;
             }
             // 检查是否按下了 Ctrl + v 粘贴
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.V)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.V)
             {
                 var mouse位置 = 获取当前鼠标相对于谱面可见区域的坐标();
                 var 谱面可见区域大小 = sz返回乐谱可见区域的大小dot();
@@ -672,31 +672,31 @@ namespace DTXEditor
                 }
 
 
-                b.Handled = true;
+                e.Handled = true;
             }
 
             // 检查是否按下了 Ctrl + F 搜索音符
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.F)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.F)
             {
                 主管理器.选择模式管理.搜索音符();
-                b.Handled = true;
+                e.Handled = true;
             }
             // 检查是否按下了 Ctrl + H 置换音符
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.H)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.H)
             {
                 主管理器.选择模式管理.置换音符();
-                b.Handled = true;
+                e.Handled = true;
             }
 
             // 检查是否按下了 Del 删除
-            else if (b.Key == Key.Delete)
+            else if (e.Key == Key.Delete)
             {
                 主管理器.谱面_删除();
-                b.Handled = true;
+                e.Handled = true;
             }
 
             // 检查是否按下了 Ctrl + a 选择所有
-            else if (Keyboard.Modifiers == ModifierKeys.Control && b.Key == Key.A)
+            else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.A)
             {
                 // Select-all always works through the selection manager; in edit mode it switches
                 // to select mode first.
@@ -705,7 +705,7 @@ namespace DTXEditor
                     选择模式();
                 }
                 主管理器.选择模式管理.选择所有音符();
-                b.Handled = true;
+                e.Handled = true;
             }
         }
 
@@ -751,7 +751,7 @@ namespace DTXEditor
             }
         }
 
-        private void 关于_Click(object a, RoutedEventArgs b)
+        private void 关于_Click(object sender, RoutedEventArgs e)
         {
             var 关于窗口 = new AboutWindow
             {

@@ -45,7 +45,7 @@ internal abstract class Note
 
     public int Parameter;
 
-    public abstract void Apply(MainWindow p0, int p1);
+    public abstract void Apply(MainWindow mainWindow, int resolution);
 
     /// <summary>
     /// Joins Measure and 净小节数 with a separator string between them.

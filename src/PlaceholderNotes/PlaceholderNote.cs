@@ -14,7 +14,7 @@ internal class PlaceholderNote : Note
         Kind = NoteKind.小节;
     }
 
-    public override void Apply(MainWindow p, int c1)
+    public override void Apply(MainWindow mainWindow, int resolution)
     {
     }
 }

@@ -26,11 +26,11 @@ internal class PositionedNote : Note
         this.Measure = measure;
     }
 
-    public override void Apply(MainWindow p, int c1)
+    public override void Apply(MainWindow mainWindow, int resolution)
     {
-        p.主管理器.谱面管理.配置或置换音符(
+        mainWindow.主管理器.谱面管理.配置或置换音符(
                 Channel,
-                (int)(Tick * 48) / c1,
+                (int)(Tick * 48) / resolution,
                 Span,
                 0f,
                 伴奏

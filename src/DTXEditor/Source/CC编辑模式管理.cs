@@ -11,7 +11,7 @@ namespace DTXEditor.Source
     public class CC编辑模式管理
     {
         #region [变量]
-        private C主管理器 _ownerWindow;
+        private C主管理器 _主管理器;
         private CC谱面管理 _谱面管理;
         private int n鼠标指针所处的轨道Index;
         private int n鼠标指针所处的网格_引导宽度单位;
@@ -20,10 +20,10 @@ namespace DTXEditor.Source
         #endregion
 
         #region [构造函数]
-        public CC编辑模式管理(C主管理器 主窗体)
+        public CC编辑模式管理(C主管理器 主管理器)
         {
-            _ownerWindow = 主窗体;
-            _谱面管理 = 主窗体.谱面管理;
+            _主管理器 = 主管理器;
+            _谱面管理 = 主管理器.谱面管理;
         }
         #endregion
 
@@ -33,7 +33,7 @@ namespace DTXEditor.Source
             // The top strip (header height plus a 10-unit margin) is the lane-assignment area;
             // clicks there change the lane's default sound instead of placing a note.
             // UpdateSelection uses the same threshold, so the two must stay in step.
-            if(e.GetPosition(_ownerWindow._画布).Y < (CC谱面管理.轨道分配音符显示高度点 + 10))
+            if(e.GetPosition(_主管理器._画布).Y < (CC谱面管理.轨道分配音符显示高度点 + 10))
             {
                 // 鼠标指针不在任何轨道上
                 if(n鼠标指针所处的轨道Index == -1)
@@ -57,7 +57,7 @@ namespace DTXEditor.Source
                     // 左键时分配当前选中的编号，否则解除分配
                     int WAV序号 = (e.ChangedButton == MouseButton.Left) &&
                             (e.LeftButton == MouseButtonState.Released) ?
-                            _ownerWindow.当前选中的WAV_BMP_AVI列表行编号0至1294 : 0;
+                            _主管理器.当前选中的WAV_BMP_AVI列表行编号0至1294 : 0;
 
                     // An unchanged assignment adds no undo node, so repeated clicks do not fill
                     // the undo history.
@@ -67,11 +67,11 @@ namespace DTXEditor.Source
                         CLaneUndoRedo after = new CLaneUndoRedo(轨道, WAV序号, false);
                         // Both the old and the new value are captured before the assignment is
                         // written, so undo can restore the earlier value.
-                        _ownerWindow.撤销重做管理.t添加节点(new CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
-                        _ownerWindow._主窗体.t设置UndoRedo的GUI启用禁用状态();
+                        _主管理器.撤销重做管理.t添加节点(new CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
+                        _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
                         // The assignment is written only after the undo node is recorded.
                         轨道.轨道分配音符_表0或1至1295 = WAV序号;
-                        _ownerWindow.需要保存 = true;
+                        _主管理器.需要保存 = true;
                     }
                 }
                 else
@@ -79,16 +79,16 @@ namespace DTXEditor.Source
                     // 左键时分配当前选中的编号，否则解除分配
                     int WAV序号 = (e.ChangedButton == MouseButton.Left) &&
                             (e.LeftButton == MouseButtonState.Released) ?
-                            _ownerWindow.当前选中的WAV_BMP_AVI列表行编号0至1294 : 0;
+                            _主管理器.当前选中的WAV_BMP_AVI列表行编号0至1294 : 0;
 
                     if(WAV序号 != 轨道.轨道分配音符_里0或1至1295)
                     {
                         CLaneUndoRedo before = new CLaneUndoRedo(轨道, 轨道.轨道分配音符_里0或1至1295, true);
                         CLaneUndoRedo after = new CLaneUndoRedo(轨道, WAV序号, true);
-                        _ownerWindow.撤销重做管理.t添加节点(new CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
-                        _ownerWindow._主窗体.t设置UndoRedo的GUI启用禁用状态();
+                        _主管理器.撤销重做管理.t添加节点(new CUndoRedoCell<CLaneUndoRedo>(null, UndoLaneAssignment, RedoLaneAssignment, before, after));
+                        _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
                         轨道.轨道分配音符_里0或1至1295 = WAV序号;
-                        _ownerWindow.需要保存 = true;
+                        _主管理器.需要保存 = true;
                     }
                 }
             }
@@ -97,7 +97,7 @@ namespace DTXEditor.Source
                 _向同一音轨贴附新的游标(e);
             }
 
-            _ownerWindow._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }
 
         /// <summary>
@@ -111,13 +111,13 @@ namespace DTXEditor.Source
             _显示音符虚线边框.Width = 0;
             _显示音符虚线边框.Height = 0;
 
-            _ownerWindow._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }
 
         internal void UpdateSelection(System.Windows.Input.MouseEventArgs e)
         {
             #region 获得当前音符光标围住的长方形大小
-            Point p = e.GetPosition(_ownerWindow._画布);
+            Point p = e.GetPosition(_主管理器._画布);
             Rect joRect = new Rect( _显示音符虚线边框.Location, _显示音符虚线边框.Size );
             // A negative lane index means the pointer is left of every lane; this stored value
             // stays negative even when the drawn rectangle is clamped below.
@@ -147,7 +147,7 @@ namespace DTXEditor.Source
                 int X = _谱面管理.返回轨道左端X坐标点(lane);
                 // The note height is subtracted, so the rectangle ends at the grid line's Y and
                 // sits above it.
-                int Y = _谱面管理.从谱面开头网格位置返回绘图区域内Y坐标点(n鼠标指针所处的网格_引导宽度单位, _ownerWindow._画布.RenderSize) - CC音符.音符高度Dot;
+                int Y = _谱面管理.从谱面开头网格位置返回绘图区域内Y坐标点(n鼠标指针所处的网格_引导宽度单位, _主管理器._画布.RenderSize) - CC音符.音符高度Dot;
                 int width = _谱面管理.轨道列表[lane].宽度点;
                 int height = CC音符.音符高度Dot;
 
@@ -159,7 +159,7 @@ namespace DTXEditor.Source
             // 在相同音符上，不更新显示
             if(joRect.Equals(_显示音符虚线边框) == false && b轨道已校正 == false)
             {
-                _ownerWindow._画布.InvalidateVisual();
+                _主管理器._画布.InvalidateVisual();
             }
             #endregion
         }
@@ -211,7 +211,7 @@ namespace DTXEditor.Source
                             }
                         default:
                             {
-                                n音符位置 = _ownerWindow.当前选中的WAV_BMP_AVI列表行编号0至1294;
+                                n音符位置 = _主管理器.当前选中的WAV_BMP_AVI列表行编号0至1294;
                             }
 
                             // 未按Shift键时，优先使用轨道已分配的音符
@@ -287,39 +287,39 @@ namespace DTXEditor.Source
                                 // The dialog opens with the tempo, bar length and base beat in
                                 // effect at the cursor's grid position; the tempo range is 0.1 to
                                 // 1000.
-                                CBPMInputDialog bmp配置 = new CBPMInputDialog(
+                                CBPMInputDialog BPM对话框 = new CBPMInputDialog(
                                     _谱面管理.获取网格顶部BPM(n鼠标指针所处的网格_引导宽度单位),
                                     0.1m,
                                     1000m, ResourceStrings.Lookup.DecryptString(1838),
                                     _谱面管理.获取网格顶部小节长度(n鼠标指针所处的网格_引导宽度单位),
                                     _谱面管理.获取网格顶部基础节拍(n鼠标指针所处的网格_引导宽度单位)
                                     );
-                                Point SourceP = e.GetPosition(_ownerWindow._画布);
+                                Point SourceP = e.GetPosition(_主管理器._画布);
                                 // Canvas coordinates are converted to the main window's, then
                                 // offset by the window position so the dialog opens near the
                                 // pointer, 80 units higher.
-                                Point targetP = _ownerWindow._画布.TransformToAncestor(_ownerWindow._主窗体).Transform(SourceP);
-                                double ow = _ownerWindow._主窗体.Left;
-                                double oh = _ownerWindow._主窗体.Top;
-                                bmp配置.Left = ow + targetP.X;
-                                bmp配置.Top = oh + targetP.Y - 80;
-                                bmp配置.Owner = _ownerWindow._主窗体;
+                                Point targetP = _主管理器._画布.TransformToAncestor(_主管理器._主窗体).Transform(SourceP);
+                                double ow = _主管理器._主窗体.Left;
+                                double oh = _主管理器._主窗体.Top;
+                                BPM对话框.Left = ow + targetP.X;
+                                BPM对话框.Top = oh + targetP.Y - 80;
+                                BPM对话框.Owner = _主管理器._主窗体;
 
-                                if(bmp配置.ShowDialog() != true)
+                                if(BPM对话框.ShowDialog() != true)
 								{
 									return;			//BPM输入界面选择了取消
 								} else {
 									//是敲击了确定按钮的处理
-									float bp = (float) bmp配置.BPM値;
+									float bp = (float) BPM对话框.BPM値;
 
 									t配置BPM音符(n鼠标指针所处的网格_引导宽度单位, bp);
 
-									CC小节 xjcc = _谱面管理.获取网格顶部小节(n鼠标指针所处的网格_引导宽度单位);
+									CC小节 小节 = _谱面管理.获取网格顶部小节(n鼠标指针所处的网格_引导宽度单位);
 									// 分音符数 is divided by 4; for example 4 gives a bar length of
 									// 1.0 and 3 gives 0.75.
-									_ownerWindow.变更小节长度(xjcc.小节编号0至3599, bmp配置.分音符数 / 4f
-										, bmp配置.是否变更后续小节
-										, bmp配置.基础节拍);
+									_主管理器.变更小节长度(小节.小节编号0至3599, BPM对话框.分音符数 / 4f
+										, BPM对话框.是否变更后续小节
+										, BPM对话框.基础节拍);
 								}
                             }
                             break;
@@ -333,7 +333,7 @@ namespace DTXEditor.Source
                                 // the item selected in the list instead.
                                 if(WAV序号 == 0 | bPressShift)
                                 {
-                                    WAV序号 = _ownerWindow.当前选中的WAV_BMP_AVI列表行编号0至1294;
+                                    WAV序号 = _主管理器.当前选中的WAV_BMP_AVI列表行编号0至1294;
                                 }
 
                                 _谱面管理.配置或置换音符(n鼠标指针所处的轨道Index,
@@ -445,7 +445,7 @@ namespace DTXEditor.Source
                 before.轨道.轨道分配音符_里0或1至1295 = after.编号0或1至1295;
             }
 
-            _ownerWindow._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }
 
         /// <summary>
@@ -462,7 +462,7 @@ namespace DTXEditor.Source
                 before.轨道.轨道分配音符_里0或1至1295 = before.编号0或1至1295;
             }
 
-            _ownerWindow._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }
         #endregion
     }

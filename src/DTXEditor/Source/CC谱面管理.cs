@@ -1245,15 +1245,15 @@ namespace DTXEditor.Source
 			dc.DrawRectangle(grBrush, null, 绘制范围);
 			SolidColorBrush 文字色 = new SolidColorBrush(Color.FromArgb(255, 220, 220, 220));
 			SolidColorBrush solidColorBrush = new SolidColorBrush(Colors.Black);
-			foreach (CC轨道 xTrction in this.轨道列表)
+			foreach (CC轨道 轨道 in this.轨道列表)
 			{
-				if (xTrction.是否可见)
+				if (轨道.是否可见)
 				{
-					Rect rect = new Rect(绘制范围.X + xTrction.位置X点 + 2.0, 绘制范围.Y + 2.0, xTrction.宽度点, 24.0);
-					FormattedText formattedText = new FormattedText(xTrction.轨道名称, System.Globalization.CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, new Typeface( ResourceStrings.Lookup.DecryptString( 1796 ) ), 
+					Rect rect = new Rect(绘制范围.X + 轨道.位置X点 + 2.0, 绘制范围.Y + 2.0, 轨道.宽度点, 24.0);
+					FormattedText formattedText = new FormattedText(轨道.轨道名称, System.Globalization.CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, new Typeface( ResourceStrings.Lookup.DecryptString( 1796 ) ), 
 						10.0, 文字色, 1.0);
 					formattedText.TextAlignment = TextAlignment.Right;
-					formattedText.MaxTextWidth = xTrction.宽度点;
+					formattedText.MaxTextWidth = 轨道.宽度点;
 					formattedText.MaxTextHeight = 绘制范围.Height;
 					dc.DrawText(formattedText, new Point(rect.X - 2, rect.Y - 2.0 + 2.0));
 				}

@@ -17,7 +17,7 @@ namespace DTXEditor.Source
 	/// </summary>
 	public class CC选择模式管理
 	{
-        private C主管理器 mc      ;
+        private C主管理器 _主管理器;
 
         /// <summary>
         /// True while a rubber-band selection is in progress. While it is set, the rectangle is
@@ -30,7 +30,7 @@ namespace DTXEditor.Source
         /// </summary>
         private bool        _需要执行小节间音符移动  ;
 
-        private CC谱面管理      mco      ;
+        private CC谱面管理 _谱面管理;
         /// <summary>
         /// Canvas point where the current press began. It is the fixed corner of the selection
         /// rectangle and is shifted when the view scrolls, so it stays on the same chart content.
@@ -49,34 +49,34 @@ namespace DTXEditor.Source
 
         public CC选择模式管理( C主管理器 主管理器 )
         {
-            mc = 主管理器;
-            mco = 主管理器.谱面管理;
+            _主管理器 = 主管理器;
+            _谱面管理 = 主管理器.谱面管理;
         }//选择模式管理 构造器
 
         public void 取消单个选择( CC音符 音符 )
         {
-            mc.撤销重做管理.t开始事务记录();
+            _主管理器.撤销重做管理.t开始事务记录();
 
-            int 动作前小节编号 = mco.获取音符所在小节( 音符 ).小节编号0至3599;
+            int 动作前小节编号 = _谱面管理.获取音符所在小节( 音符 ).小节编号0至3599;
 
             CChipPositionUndoRedo l = new CChipPositionUndoRedo( 动作前小节编号, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
-            mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择取消Undo, mco.音符选择取消Redo, l, l ) );
-            mc.撤销重做管理.t结束事务记录();
+            _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符选择取消Undo, _谱面管理.音符选择取消Redo, l, l ) );
+            _主管理器.撤销重做管理.t结束事务记录();
 
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
             音符.已选择 = false;
 
-            mc._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
+            _主管理器._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
 
-            mc._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }//取消单个选择 函数
 
         public void 取消所有音符选择()
         {
-            mc.撤销重做管理.t开始事务记录();
+            _主管理器.撤销重做管理.t开始事务记录();
 
-            foreach ( var kvp谱面 in mco.小节字典 )
+            foreach ( var kvp谱面 in _谱面管理.小节字典 )
             {
                 CC小节 小节 = kvp谱面.Value;
                 for ( int i = 0; i < 小节.音符列表.Count; i++ )
@@ -91,7 +91,7 @@ namespace DTXEditor.Source
                         副本音符.复制自( 音符 );
 
                         CChipUndoRedo ur音符 = new CChipUndoRedo( 小节.小节编号0至3599, 副本音符 );
-                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipUndoRedo>( null, mco.ChipDeleteUndo, mco.ChipDeleteRedo, ur音符, ur音符 ) );
+                        _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipUndoRedo>( null, _谱面管理.ChipDeleteUndo, _谱面管理.ChipDeleteRedo, ur音符, ur音符 ) );
 
                         小节.音符列表.Remove( 音符 );
                         // Removing from the list being walked shifts the indexes, so the scan
@@ -103,9 +103,9 @@ namespace DTXEditor.Source
 
             // The measure dictionary is indexed by measure number here, so this walks measures 0
             // to Count-1 in order.
-            for ( int i = 0; i < mco.小节字典.Count; i++ )
+            for ( int i = 0; i < _谱面管理.小节字典.Count; i++ )
             {
-                CC小节 小节 = mco.小节字典[ i ];
+                CC小节 小节 = _谱面管理.小节字典[ i ];
 
                 for ( int j = 0; j < 小节.音符列表.Count; j++ )
                 {
@@ -131,7 +131,7 @@ namespace DTXEditor.Source
                             副本音符b.复制自( 音符b );
 
                             CChipUndoRedo ur音符 = new CChipUndoRedo( 小节.小节编号0至3599, 副本音符b );
-                            mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipUndoRedo>( null, mco.ChipDeleteUndo, mco.ChipDeleteRedo, ur音符, ur音符 ) );
+                            _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipUndoRedo>( null, _谱面管理.ChipDeleteUndo, _谱面管理.ChipDeleteRedo, ur音符, ur音符 ) );
 
                             小节.音符列表.RemoveAt( k );
                             // The list changed under both indexes. Setting j to -1 and breaking
@@ -146,7 +146,7 @@ namespace DTXEditor.Source
 
             // Only after the cleanup above are the flags cleared. The order matters: the overlap
             // check relies on 已选择 and 拖动选择 still being set.
-            foreach ( var kvp小节 in mco.小节字典 )
+            foreach ( var kvp小节 in _谱面管理.小节字典 )
             {
                 CC小节 小节 = kvp小节.Value;
                 for ( int i = 0; i < 小节.音符列表.Count; i++ )
@@ -156,7 +156,7 @@ namespace DTXEditor.Source
                     {
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
 
-                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择取消Undo, mco.音符选择取消Redo, l, l ) );
+                        _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符选择取消Undo, _谱面管理.音符选择取消Redo, l, l ) );
 
                         音符.已移动 = false;
                         音符.拖动选择 = false;
@@ -165,19 +165,19 @@ namespace DTXEditor.Source
                 }
             }
 
-            mc.撤销重做管理.t结束事务记录();
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器.撤销重做管理.t结束事务记录();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
-            mc._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
+            _主管理器._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
 
-            mc._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }//取消所有音符选择 函数
 
         public void 选择所有音符()
         {
-            mc.撤销重做管理.t开始事务记录();
+            _主管理器.撤销重做管理.t开始事务记录();
 
-            foreach ( var kvp小节 in mco.小节字典 )
+            foreach ( var kvp小节 in _谱面管理.小节字典 )
             {
                 CC小节 小节 = kvp小节.Value;
                 for ( int i = 0; i < 小节.音符列表.Count; i++ )
@@ -187,7 +187,7 @@ namespace DTXEditor.Source
                     {
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
 
-                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                        _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符选择Undo, _谱面管理.音符选择Redo, l, l ) );
 
                         音符.拖动选择 = false;
                         音符.已选择 = true;
@@ -195,24 +195,24 @@ namespace DTXEditor.Source
                 }
             }
 
-            mc.撤销重做管理.t结束事务记录();
+            _主管理器.撤销重做管理.t结束事务记录();
 
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
-            mc._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
+            _主管理器._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
 
-            mc.显示音符属性();
+            _主管理器.显示音符属性();
 
-            mc._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }//选择所有音符 函数
 
         public void 选择轨道上的所有音符( int 轨道编号 ) => 选择轨道上的所有音符( 轨道编号, 0 );
 
         public void 选择轨道上的所有音符( int 轨道编号, int 起始小节编号 )
         {
-            mc.撤销重做管理.t开始事务记录();
+            _主管理器.撤销重做管理.t开始事务记录();
 
-            foreach ( var kvp小节 in mco.小节字典 )
+            foreach ( var kvp小节 in _谱面管理.小节字典 )
             {
                 CC小节 小节 = kvp小节.Value;
                 // Measures before the start measure are skipped. The single-argument overload
@@ -230,7 +230,7 @@ namespace DTXEditor.Source
                     {
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
 
-                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                        _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符选择Undo, _谱面管理.音符选择Redo, l, l ) );
 
                         音符.拖动选择 = false;
                         音符.已选择 = true;
@@ -238,23 +238,23 @@ namespace DTXEditor.Source
                 }
             }
 
-            mc.撤销重做管理.t结束事务记录();
+            _主管理器.撤销重做管理.t结束事务记录();
 
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
-            mc._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
+            _主管理器._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
 
-            mc.显示音符属性();
+            _主管理器.显示音符属性();
 
-            mc._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }//选择轨道上的所有音符 函数
 
         public void 选择小节上的所有音符( int 小节编号 )
         {
-            mc.撤销重做管理.t开始事务记录();
+            _主管理器.撤销重做管理.t开始事务记录();
 
             // The measure number is used as a dictionary key. The measure must already exist.
-            CC小节 小节 = mco.小节字典[ 小节编号 ];
+            CC小节 小节 = _谱面管理.小节字典[ 小节编号 ];
             for ( int i = 0; i < 小节.音符列表.Count; i++ )
             {
                 CC音符 音符 = 小节.音符列表[ i ];
@@ -262,22 +262,22 @@ namespace DTXEditor.Source
                 {
                     CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, 音符.轨道编号0至, 音符.位置Grid, 音符.值1至1295 );
 
-                    mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                    _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符选择Undo, _谱面管理.音符选择Redo, l, l ) );
 
                     音符.拖动选择 = false;
                     音符.已选择 = true;
                 }
             }
 
-            mc.撤销重做管理.t结束事务记录();
+            _主管理器.撤销重做管理.t结束事务记录();
 
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
-            mc._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
+            _主管理器._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
 
-            mc.显示音符属性();
+            _主管理器.显示音符属性();
 
-            mc._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }//选择小节上的所有音符 函数
 
         public void 搜索音符() => t开始执行搜索音符();
@@ -296,29 +296,29 @@ namespace DTXEditor.Source
             if ( e.ChangedButton == MouseButton.Right &&
                 e.RightButton == MouseButtonState.Released )
             {
-                int x坐标 = (int)e.GetPosition( mc._画布 ).X;
-                int y坐标 = (int)e.GetPosition( mc._画布 ).Y;
-                mc.显示选择模式的上下文菜单( x坐标, y坐标 );
+                int x坐标 = (int)e.GetPosition( _主管理器._画布 ).X;
+                int y坐标 = (int)e.GetPosition( _主管理器._画布 ).Y;
+                _主管理器.显示选择模式的上下文菜单( x坐标, y坐标 );
             }
 
             else if ( e.ChangedButton == MouseButton.Left &&
                 e.LeftButton == MouseButtonState.Released )
             {
                 // Press and release at the same pixel counts as a click, not a drag.
-                if ( _framePoint.X == e.GetPosition( mc._画布 ).X &&
-                    _framePoint.Y == e.GetPosition( mc._画布 ).Y )
+                if ( _framePoint.X == e.GetPosition( _主管理器._画布 ).X &&
+                    _framePoint.Y == e.GetPosition( _主管理器._画布 ).Y )
                 {
                     // A plain click on this one named track flips the front/back channel of the
                     // selected notes, without showing the result dialog.
-                    if ( this.mco.返回X坐标点所处的轨道编号( (int)e.GetPosition( mc._画布 ).X ) ==
-                        this.mco.获取轨道编号从名称( ResourceStrings.Lookup.DecryptString( 326447455 << 5 ^ 1856384170 ) ) )
+                    if ( this._谱面管理.返回X坐标点所处的轨道编号( (int)e.GetPosition( _主管理器._画布 ).X ) ==
+                        this._谱面管理.获取轨道编号从名称( ResourceStrings.Lookup.DecryptString( 326447455 << 5 ^ 1856384170 ) ) )
                     {
                         this.置换音符表里的编号( false );
                     }
                 }
             }
             // Any mouse-up clears the current item in the property panel.
-            mc._属性面板.取消选中项();
+            _主管理器._属性面板.取消选中项();
         }//OnCanvasMouseUp 函数
 
 
@@ -331,7 +331,7 @@ namespace DTXEditor.Source
             // 如果有鼠标左键按下，就要检查当前按下左键的地点是否是已选中的音符，是的话就开始执行音符拖动，否则执行获取当前选中的音符范围的处理。
             if ( e.LeftButton == MouseButtonState.Pressed )
             {
-                CC音符 音符 = this.mco.获取指定坐标点处的音符( (int)e.GetPosition( mc._画布 ).X, (int)e.GetPosition( mc._画布 ).Y );
+                CC音符 音符 = this._谱面管理.获取指定坐标点处的音符( (int)e.GetPosition( _主管理器._画布 ).X, (int)e.GetPosition( _主管理器._画布 ).Y );
                 // Pressing on a note that is already selected starts a drag. Pressing anywhere
                 // else starts a new rubber band.
                 if ( 音符 != null && 音符.已选择 )
@@ -386,7 +386,7 @@ namespace DTXEditor.Source
                 }
             }
 
-            mc._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }//OnCanvasMouseMove 函数
         #endregion
 
@@ -418,17 +418,17 @@ namespace DTXEditor.Source
 
             // The start point is stored twice, so the rectangle and the drag both begin with zero
             // size and zero offset.
-            this._framePoint.X = this.inGridPoint.X = e.GetPosition( this.mc._画布 ).X;
-            this._framePoint.Y = this.inGridPoint.Y = e.GetPosition( this.mc._画布 ).Y;
+            this._framePoint.X = this.inGridPoint.X = e.GetPosition( this._主管理器._画布 ).X;
+            this._framePoint.Y = this.inGridPoint.Y = e.GetPosition( this._主管理器._画布 ).Y;
 
             // The starting offset is in track and grid units, not pixels. A drag only moves notes
             // once the mouse crosses a track or grid boundary.
-            this.iGoffset.X = mco.返回X坐标点所处的轨道编号( (int)e.GetPosition( this.mc._画布 ).X );
-            this.iGoffset.Y = mco.返回Y坐标点所在的网格_引导宽度单位( (int)e.GetPosition( this.mc._画布 ).Y );
+            this.iGoffset.X = _谱面管理.返回X坐标点所处的轨道编号( (int)e.GetPosition( this._主管理器._画布 ).X );
+            this.iGoffset.Y = _谱面管理.返回Y坐标点所在的网格_引导宽度单位( (int)e.GetPosition( this._主管理器._画布 ).Y );
 
             // The position of every selected note is remembered, so the release can record one
             // undo node per note that really moved.
-            foreach ( var kvp谱面 in mc.谱面管理.小节字典 )
+            foreach ( var kvp谱面 in _主管理器.谱面管理.小节字典 )
             {
                 CC小节 小节 = kvp谱面.Value;
                 for ( int h = 0; h < 小节.音符列表.Count; h++ )
@@ -451,8 +451,8 @@ namespace DTXEditor.Source
         /// <param name="e"></param>
         private void t执行小节间音符移动( System.Windows.Input.MouseEventArgs e )
         {
-            this.inGridPoint.X = e.GetPosition( this.mc._画布 ).X;
-            this.inGridPoint.Y = e.GetPosition( this.mc._画布 ).Y;
+            this.inGridPoint.X = e.GetPosition( this._主管理器._画布 ).X;
+            this.inGridPoint.Y = e.GetPosition( this._主管理器._画布 ).Y;
 
             // The view is scrolled first, so the offset below is measured against the scrolled
             // content.
@@ -470,9 +470,9 @@ namespace DTXEditor.Source
         {
             this._需要执行小节间音符移动 = false;
 
-            this.mc.撤销重做管理.t开始事务记录();    // 这里开始事务记录。
+            this._主管理器.撤销重做管理.t开始事务记录();    // 这里开始事务记录。
 
-            foreach ( var kvp谱面 in mco.小节字典 )
+            foreach ( var kvp谱面 in _谱面管理.小节字典 )
             {
                 for ( int h = 0; h < kvp谱面.Value.音符列表.Count; h++ )
                 {
@@ -484,7 +484,7 @@ namespace DTXEditor.Source
                         // outside keep their channel until they are deleted on deselect.
                         if ( note.边框外通道数 == 0 )
                         {
-                            CC轨道 track = mco.轨道列表[ note.轨道编号0至 ];
+                            CC轨道 track = _谱面管理.轨道列表[ note.轨道编号0至 ];
                             note.通道编号00至FF = note.是里面 ? track.通道编号_里00至FF : track.通道编号_表00至FF;
                         }
                     }
@@ -509,18 +509,18 @@ namespace DTXEditor.Source
                             CChipPositionUndoRedo l0 = new CChipPositionUndoRedo( oldMeasureNumber0, oldTrack0, oldPosition0, value00 );
                             CChipPositionUndoRedo l1 = new CChipPositionUndoRedo( newMeasureNumber0, newTrack0, newPosition0, value01 );
 
-                            this.mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, this.音符移动Undo, this.音符移动Redo, l0, l1 ) );
+                            this._主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, this.音符移动Undo, this.音符移动Redo, l0, l1 ) );
                         }
                     }
                 }
             }
 
             // The undo and redo buttons are updated before the transaction is closed.
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
             
-            this.mc.撤销重做管理.t结束事务记录();   // 这里结束事务记录。
+            this._主管理器.撤销重做管理.t结束事务记录();   // 这里结束事务记录。
 
-            this.mc._画布.InvalidateVisual();
+            this._主管理器._画布.InvalidateVisual();
         }//结束执行音符范围的拖动 函数
 
 
@@ -533,8 +533,8 @@ namespace DTXEditor.Source
         {
             this._需要绘制当前选区 = true;
 
-            this._framePoint.X = this.inGridPoint.X = e.GetPosition( this.mc._画布 ).X;
-            this._framePoint.Y = this.inGridPoint.Y = e.GetPosition( this.mc._画布 ).Y;
+            this._framePoint.X = this.inGridPoint.X = e.GetPosition( this._主管理器._画布 ).X;
+            this._framePoint.Y = this.inGridPoint.Y = e.GetPosition( this._主管理器._画布 ).Y;
 
             // 没有按住Ctrl键的时候，才会执行清空选区的操作。
             if ( !Keyboard.IsKeyDown( Key.LeftCtrl ) && !Keyboard.IsKeyDown( Key.RightCtrl ) )
@@ -555,8 +555,8 @@ namespace DTXEditor.Source
         /// <param name="e"></param>
         private void t执行当前选中的音符范围的处理( System.Windows.Input.MouseEventArgs e )
         {
-            this.inGridPoint.X = e.GetPosition( this.mc._画布 ).X;
-            this.inGridPoint.Y = e.GetPosition( this.mc._画布 ).Y;
+            this.inGridPoint.X = e.GetPosition( this._主管理器._画布 ).X;
+            this.inGridPoint.Y = e.GetPosition( this._主管理器._画布 ).Y;
 
             this.t判定垂直滚动条滚动位置前往何处( e );                // 先检查当前的鼠标Y位置，以便执行相应的垂直滚动。
 
@@ -572,9 +572,9 @@ namespace DTXEditor.Source
         {
             this._需要绘制当前选区 = false;
 
-            this.mc.撤销重做管理.t开始事务记录();    // 这里开始事务记录。
+            this._主管理器.撤销重做管理.t开始事务记录();    // 这里开始事务记录。
 
-            foreach ( var kvp小节 in this.mco.小节字典 )
+            foreach ( var kvp小节 in this._谱面管理.小节字典 )
             {
                 var measure = kvp小节.Value;
                 for ( int h = 0; h < measure.音符列表.Count; h++ )
@@ -590,21 +590,21 @@ namespace DTXEditor.Source
                         int value = note.值1至1295;
 
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( measureNumber, track, position, value );
-                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                        _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符选择Undo, _谱面管理.音符选择Redo, l, l ) );
                     }
                 }
             }
 
-            this.mc.撤销重做管理.t结束事务记录();   // 这里结束事务记录。
+            this._主管理器.撤销重做管理.t结束事务记录();   // 这里结束事务记录。
 
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
 
             // Becomes true if any note ends up selected by this drag. The note properties are
             // shown only in that case.
-            bool Sx = false;    // 控制当前有没有选中的音符的布尔类型的变量。
+            bool 有音符被选中 = false;    // 控制当前有没有选中的音符的布尔类型的变量。
 
-            foreach ( var kvp小节 in this.mco.小节字典 )
+            foreach ( var kvp小节 in this._谱面管理.小节字典 )
             {
                 var measure = kvp小节.Value;
                 for ( int h = 0; h < measure.音符列表.Count; h++ )
@@ -615,19 +615,19 @@ namespace DTXEditor.Source
                         note.拖动选择 = false;
                         note.已选择 = true;
 
-                        Sx = true;
+                        有音符被选中 = true;
                     }
                 }
             }
 
-            if ( Sx )
+            if ( 有音符被选中 )
             {
-                mc.显示音符属性();
+                _主管理器.显示音符属性();
             }
 
-            mc._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
+            _主管理器._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
 
-            mc._画布.InvalidateVisual();
+            _主管理器._画布.InvalidateVisual();
         }//结束执行当前选中的音符范围的处理 函数
 
 
@@ -639,33 +639,33 @@ namespace DTXEditor.Source
                 return;
             // 根据之后的垂直滚动条可滚动的高度，除以固定的滚动条高度，得出比率，然后是根据这个比率来把垂直滚动条的
             // 当前系数点滚动到适合的位置上。
-            double rate = mc._垂直滚动条.ScrollableHeight / mc._滚动条占位符.Height;
+            double rate = _主管理器._垂直滚动条.ScrollableHeight / _主管理器._滚动条占位符.Height;
             _framePoint.Y -= CC小节.位置转换网格到点( 滚动偏移量 / rate );
         }//检查鼠标滚轮在纵向的滚动 函数
 
         // 如果鼠标点的Y坐标进入了画布上端70像素或下端50像素的缓冲区域，就执行纵向滚动条的自动滚动。
         private void t判定垂直滚动条滚动位置前往何处( System.Windows.Input.MouseEventArgs e )
         {
-            double f = e.GetPosition( mc._画布 ).Y;
+            double f = e.GetPosition( _主管理器._画布 ).Y;
             if ( f < 70 )
             {
                 double ty = -(70 - f) / 4;
-                double offset1 = mc._垂直滚动条.VerticalOffset;
+                double offset1 = _主管理器._垂直滚动条.VerticalOffset;
                 double offNx = offset1 + ty;
 
                 // The target offset is clamped to 0 through ScrollableHeight, so the scroll never
                 // runs past either end.
                 double min = 0;
-                double maX = mc._垂直滚动条.ScrollableHeight;
+                double max = _主管理器._垂直滚动条.ScrollableHeight;
                 if ( offNx < min )
                     offNx = min;
-                else if ( offNx > maX )
-                    offNx = maX;
+                else if ( offNx > max )
+                    offNx = max;
 
 
-                double rate = mc._垂直滚动条.ScrollableHeight / mc._滚动条占位符.Height;
+                double rate = _主管理器._垂直滚动条.ScrollableHeight / _主管理器._滚动条占位符.Height;
 
-                mc._垂直滚动条.ScrollToVerticalOffset( offNx );
+                _主管理器._垂直滚动条.ScrollToVerticalOffset( offNx );
 
                 // The anchor is shifted by the amount actually scrolled after clamping, not by the
                 // amount asked for. At an end of the scroll range the rectangle therefore stays
@@ -674,23 +674,23 @@ namespace DTXEditor.Source
                 this._framePoint.Y -= CC小节.位置转换网格到点( ty );
             }
 
-            else if ( f > mc._画布.ActualHeight - 50 )
+            else if ( f > _主管理器._画布.ActualHeight - 50 )
             {
-                double ty = (f - mc._画布.ActualHeight + 50) / 4;
-                double offset1 = mc._垂直滚动条.VerticalOffset;
+                double ty = (f - _主管理器._画布.ActualHeight + 50) / 4;
+                double offset1 = _主管理器._垂直滚动条.VerticalOffset;
                 double offNx = offset1 + ty;
 
                 double min = 0;
-                double maX = mc._垂直滚动条.ScrollableHeight;
+                double max = _主管理器._垂直滚动条.ScrollableHeight;
                 if ( offNx < min )
                     offNx = min;
-                else if ( offNx > maX )
-                    offNx = maX;
+                else if ( offNx > max )
+                    offNx = max;
 
 
-                double rate = mc._垂直滚动条.ScrollableHeight / mc._滚动条占位符.Height;
+                double rate = _主管理器._垂直滚动条.ScrollableHeight / _主管理器._滚动条占位符.Height;
 
-                mc._垂直滚动条.ScrollToVerticalOffset( offNx );
+                _主管理器._垂直滚动条.ScrollToVerticalOffset( offNx );
 
                 ty = (offNx - offset1) / rate;
                 this._framePoint.Y -= CC小节.位置转换网格到点( ty );
@@ -701,8 +701,8 @@ namespace DTXEditor.Source
         {
             var pointTheNew = new Point
             {
-                X = mco.返回X坐标点所处的轨道编号( (int)this.inGridPoint.X ),
-                Y = mco.返回Y坐标点所在的网格_引导宽度单位( (int)this.inGridPoint.Y )
+                X = _谱面管理.返回X坐标点所处的轨道编号( (int)this.inGridPoint.X ),
+                Y = _谱面管理.返回Y坐标点所在的网格_引导宽度单位( (int)this.inGridPoint.Y )
             };
 
             // The movement in whole tracks and grid rows since the last applied step.
@@ -716,14 +716,14 @@ namespace DTXEditor.Source
             {
                 // The 已移动 flags are cleared on each step. Notes that moved into another measure
                 // are met again during the rescan, and the flag keeps them from being moved twice.
-                foreach ( var kvp谱面 in mco.小节字典 )
+                foreach ( var kvp谱面 in _谱面管理.小节字典 )
                 {
                     kvp谱面.Value.重置小节内所有音符的移动标志();
                 }
 
-                for ( int i = 0; i < mco.小节字典.Count; i++ )
+                for ( int i = 0; i < _谱面管理.小节字典.Count; i++ )
                 {
-                    CC小节 小节i = mco.小节字典[ i ];
+                    CC小节 小节i = _谱面管理.小节字典[ i ];
                     for ( int h = 0; h < 小节i.音符列表.Count; h++ )
                     {
                         CC音符 note = 小节i.音符列表[ h ];
@@ -768,7 +768,7 @@ namespace DTXEditor.Source
             // 边框外通道数 holds how far a note sits outside the tracks. A negative value means it is
             // left of track 0, and a positive value means it is past the last track. While it is
             // nonzero, 轨道编号0至 is not updated.
-            int trackCount = mco.轨道列表.Count;
+            int trackCount = _谱面管理.轨道列表.Count;
             int newIndex;
 
             if ( note.边框外通道数 < 0 )
@@ -802,7 +802,7 @@ namespace DTXEditor.Source
             }
 
             note.已移动 = true;
-            this.mc.需要保存 = true;
+            this._主管理器.需要保存 = true;
         }//执行小节内音符的左右移动 函数
 
 
@@ -825,7 +825,7 @@ namespace DTXEditor.Source
                 while ( measurePosition < 0 )
                 {
                     i小节编号--;
-                    prevMeasure = mco.获取小节( i小节编号 );
+                    prevMeasure = _谱面管理.获取小节( i小节编号 );
                     // Moving upward stops at the first missing measure and leaves the note where
                     // it is. The note is still flagged as moved, so it is not retried in this
                     // step.
@@ -854,13 +854,13 @@ namespace DTXEditor.Source
                 {
                     measurePosition -= nextMeasure.乘上倍率之后的Grid高度;
                     i小节编号++;
-                    nextMeasure = mco.获取小节( i小节编号 );
+                    nextMeasure = _谱面管理.获取小节( i小节编号 );
                     // Moving downward past the last measure creates the missing measures, so the
                     // note always has a place to land.
                     if ( nextMeasure == null )
                     {
                         nextMeasure = new CC小节( i小节编号 );
-                        mco.小节字典.Add( i小节编号, nextMeasure );
+                        _谱面管理.小节字典.Add( i小节编号, nextMeasure );
                         
                     }
                 }
@@ -876,23 +876,23 @@ namespace DTXEditor.Source
             {
                 note.位置Grid = (int)measurePosition;
             }
-            this.mc.需要保存 = true;
+            this._主管理器.需要保存 = true;
         }//执行小节内音符的上下移动 函数
 
         // 把音符从移动后的位置移回移动前的位置
-        private void 音符移动Undo( CChipPositionUndoRedo o0, CChipPositionUndoRedo n0 )
+        private void 音符移动Undo( CChipPositionUndoRedo 变更前, CChipPositionUndoRedo 变更后 )
         {
             // Undo swaps the two records: it looks for the note at its new place and moves it back
             // to the old one.
-            int originMeasureNumber3591 = n0.小节编号0至;
-            int originTrack = n0.轨道编号0至;
-            int originMeasurePosition = n0.位置Grid;
+            int originMeasureNumber = 变更后.小节编号0至;
+            int originTrack = 变更后.轨道编号0至;
+            int originMeasurePosition = 变更后.位置Grid;
 
-            int futureMeasureNumber3591 = o0.小节编号0至;
-            int futureTrack = o0.轨道编号0至;
-            int futureMeasurePosition = o0.位置Grid;
+            int futureMeasureNumber = 变更前.小节编号0至;
+            int futureTrack = 变更前.轨道编号0至;
+            int futureMeasurePosition = 变更前.位置Grid;
 
-            CC小节 originMeasure = mco.获取小节( originMeasureNumber3591 );
+            CC小节 originMeasure = _谱面管理.获取小节( originMeasureNumber );
             if ( originMeasure != null )
             {
                 for ( int i = 0; i < originMeasure.音符列表.Count; i++ )
@@ -906,13 +906,13 @@ namespace DTXEditor.Source
                         )
                     {
                         // 先从原小节中删除这个音符，再移动到新的小节里。
-                        CC小节 futureMeasure = mco.获取小节( futureMeasureNumber3591 );
+                        CC小节 futureMeasure = _谱面管理.获取小节( futureMeasureNumber );
                         // If the target measure is gone, the note is left where it is.
                         if ( futureMeasure != null )
                         {
                             originMeasure.音符列表.RemoveAt( i );
                             n.轨道编号0至 = (int)futureTrack;
-                            n.通道编号00至FF = n.是里面 ? mco.轨道列表[ futureTrack ].通道编号_里00至FF : mco.轨道列表[ futureTrack ].通道编号_表00至FF;
+                            n.通道编号00至FF = n.是里面 ? _谱面管理.轨道列表[ futureTrack ].通道编号_里00至FF : _谱面管理.轨道列表[ futureTrack ].通道编号_表00至FF;
                             n.位置Grid = (int)futureMeasurePosition;
                             futureMeasure.音符列表.Add( n );
 
@@ -921,22 +921,22 @@ namespace DTXEditor.Source
                     }
                 }
 
-                mc._画布.InvalidateVisual();
+                _主管理器._画布.InvalidateVisual();
             }
         }//音符移动Undo 函数
 
         // 把音符从移动前的位置移到移动后的位置
-        private void 音符移动Redo( CChipPositionUndoRedo o0, CChipPositionUndoRedo n0 )
+        private void 音符移动Redo( CChipPositionUndoRedo 变更前, CChipPositionUndoRedo 变更后 )
         {
-            int originMeasureNumber3591 = o0.小节编号0至;
-            int originTrack = o0.轨道编号0至;
-            int originMeasurePosition = o0.位置Grid;
+            int originMeasureNumber = 变更前.小节编号0至;
+            int originTrack = 变更前.轨道编号0至;
+            int originMeasurePosition = 变更前.位置Grid;
 
-            int futureMeasureNumber3591 = n0.小节编号0至;
-            int futureTrack = n0.轨道编号0至;
-            int futureMeasurePosition = n0.位置Grid;
+            int futureMeasureNumber = 变更后.小节编号0至;
+            int futureTrack = 变更后.轨道编号0至;
+            int futureMeasurePosition = 变更后.位置Grid;
 
-            CC小节 originMeasure = mco.获取小节( originMeasureNumber3591 );
+            CC小节 originMeasure = _谱面管理.获取小节( originMeasureNumber );
             if ( originMeasure != null )
             {
                 for ( int i = 0; i < originMeasure.音符列表.Count; i++ )
@@ -948,12 +948,12 @@ namespace DTXEditor.Source
                         )
                     {
                         // 先从原小节中删除这个音符，再移动到新的小节里。
-                        CC小节 futureMeasure = mco.获取小节( futureMeasureNumber3591 );
+                        CC小节 futureMeasure = _谱面管理.获取小节( futureMeasureNumber );
                         if ( futureMeasure != null )
                         {
                             originMeasure.音符列表.RemoveAt( i );
                             n.轨道编号0至 = (int)futureTrack;
-                            n.通道编号00至FF = n.是里面 ? mco.轨道列表[ futureTrack ].通道编号_里00至FF : mco.轨道列表[ futureTrack ].通道编号_表00至FF;
+                            n.通道编号00至FF = n.是里面 ? _谱面管理.轨道列表[ futureTrack ].通道编号_里00至FF : _谱面管理.轨道列表[ futureTrack ].通道编号_表00至FF;
                             n.位置Grid = (int)futureMeasurePosition;
                             futureMeasure.音符列表.Add( n );
 
@@ -962,7 +962,7 @@ namespace DTXEditor.Source
                     }
                 }
 
-                mc._画布.InvalidateVisual();
+                _主管理器._画布.InvalidateVisual();
             }
         }//音符移动Redo 函数
 
@@ -990,19 +990,19 @@ namespace DTXEditor.Source
             // it can be compared with note data.
             var gridRect = new System.Drawing.Rectangle
             {
-                X = this.mco.返回X坐标点所处的轨道编号( selectedRect.X ),
-                Y = this.mco.返回Y坐标点所在的网格_最高分辨率( selectedRect.Y ),
-                Width = this.mco.返回X坐标点所处的轨道编号( selectedRect.Right ) - this.mco.返回X坐标点所处的轨道编号( selectedRect.X ),
-                Height = this.mco.返回Y坐标点所在的网格_最高分辨率( selectedRect.Bottom ) - this.mco.返回Y坐标点所在的网格_最高分辨率( selectedRect.Y )
+                X = this._谱面管理.返回X坐标点所处的轨道编号( selectedRect.X ),
+                Y = this._谱面管理.返回Y坐标点所在的网格_最高分辨率( selectedRect.Y ),
+                Width = this._谱面管理.返回X坐标点所处的轨道编号( selectedRect.Right ) - this._谱面管理.返回X坐标点所处的轨道编号( selectedRect.X ),
+                Height = this._谱面管理.返回Y坐标点所在的网格_最高分辨率( selectedRect.Bottom ) - this._谱面管理.返回Y坐标点所在的网格_最高分辨率( selectedRect.Y )
             };
 
 
             // y is the total height of all earlier measures, which makes each note's position an
             // absolute grid value. This relies on walking measures in number order.
             int y = 0;
-            for ( int i = 0; i < mco.小节字典.Count; i++ )
+            for ( int i = 0; i < _谱面管理.小节字典.Count; i++ )
             {
-                CC小节 小节 = this.mco.小节字典[ i ];
+                CC小节 小节 = this._谱面管理.小节字典[ i ];
                 int h = 小节.乘上倍率之后的Grid高度;
                 for ( int j = 0; j < 小节.音符列表.Count; j++ )
                 {
@@ -1080,9 +1080,9 @@ namespace DTXEditor.Source
 
             int count = 0;
 
-            mc.撤销重做管理.t开始事务记录();
+            _主管理器.撤销重做管理.t开始事务记录();
 
-            foreach ( var kvp小节 in mc.谱面管理.小节字典 )
+            foreach ( var kvp小节 in _主管理器.谱面管理.小节字典 )
             {
                 CC小节 小节 = kvp小节.Value;
                 for ( int i = 0; i < 小节.音符列表.Count; i++ )
@@ -1092,10 +1092,10 @@ namespace DTXEditor.Source
                     // an undo node that stores both values.
                     if ( note.已选择 && note.值1至1295 == oldId )
                     {
-                        CChipPositionUndoRedo o0 = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, note.值1至1295 );
-                        CChipPositionUndoRedo n0 = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, newId );
+                        CChipPositionUndoRedo 变更前 = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, note.值1至1295 );
+                        CChipPositionUndoRedo 变更后 = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, newId );
 
-                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符编号置换Undo, mco.音符编号置换Redo, o0, n0 ) );
+                        _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符编号置换Undo, _谱面管理.音符编号置换Redo, 变更前, 变更后 ) );
 
                         note.值1至1295 = newId;
 
@@ -1104,14 +1104,14 @@ namespace DTXEditor.Source
                 }
             }
 
-            mc.撤销重做管理.t结束事务记录();
+            _主管理器.撤销重做管理.t结束事务记录();
 
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
             if ( count > 0 )
             {
-                this.mc.需要保存 = true;
-                this.mc._画布.InvalidateVisual();
+                this._主管理器.需要保存 = true;
+                this._主管理器._画布.InvalidateVisual();
                 MessageBox.Show( $"共计执行了 {count}个音符的编号置换。", "处理完成", MessageBoxButton.OK, MessageBoxImage.Information );
             }
             else
@@ -1140,9 +1140,9 @@ namespace DTXEditor.Source
         {
             int count = 0;
 
-            this.mc.撤销重做管理.t开始事务记录();
+            this._主管理器.撤销重做管理.t开始事务记录();
 
-            foreach ( var kvp小节 in mc.谱面管理.小节字典 )
+            foreach ( var kvp小节 in _主管理器.谱面管理.小节字典 )
             {
                 CC小节 小节 = kvp小节.Value;
                 for ( int i = 0; i < 小节.音符列表.Count; i++ )
@@ -1151,19 +1151,19 @@ namespace DTXEditor.Source
                     if ( note.已选择 )
                     {
                         CChipPositionUndoRedo l = new CChipPositionUndoRedo( 小节.小节编号0至3599, note.轨道编号0至, note.位置Grid, note.值1至1295 );
-                        mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符表里反转Undo, mco.音符表里反转Redo, l, l ) );
+                        _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符表里反转Undo, _谱面管理.音符表里反转Redo, l, l ) );
 
                         // A note on the back side moves to its track's front channel, and a front
                         // note moves to the back channel. The undo record keeps only the position,
                         // because the flip is its own inverse.
                         if ( note.是里面 )
                         {
-                            note.通道编号00至FF = mc.谱面管理.轨道列表[ note.轨道编号0至 ].通道编号_表00至FF;
+                            note.通道编号00至FF = _主管理器.谱面管理.轨道列表[ note.轨道编号0至 ].通道编号_表00至FF;
                             note.是里面 = false;
                         }
                         else
                         {
-                            note.通道编号00至FF = mc.谱面管理.轨道列表[ note.轨道编号0至 ].通道编号_里00至FF;
+                            note.通道编号00至FF = _主管理器.谱面管理.轨道列表[ note.轨道编号0至 ].通道编号_里00至FF;
                             note.是里面 = true;
                         }
 
@@ -1172,14 +1172,14 @@ namespace DTXEditor.Source
                 }
             }
 
-            mc.撤销重做管理.t结束事务记录();
+            _主管理器.撤销重做管理.t结束事务记录();
 
-            mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+            _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
             if ( count > 0 )
             {
-                this.mc.需要保存 = true;
-                this.mc._画布.InvalidateVisual();
+                this._主管理器.需要保存 = true;
+                this._主管理器._画布.InvalidateVisual();
                 if ( displayMsgBoxAfterComplete )
                 {
                     MessageBox.Show( $"共计置换了 {count}个音符的表里反转设置。", "处理完成", MessageBoxButton.OK, MessageBoxImage.Information );
@@ -1198,11 +1198,11 @@ namespace DTXEditor.Source
             // opens.
             if ( !dialog.是否已生成轨道列表详情 )
             {
-                int trackCount = mc.谱面管理.轨道列表.Count;
+                int trackCount = _主管理器.谱面管理.轨道列表.Count;
                 string[] t = new string[ trackCount ];
                 for ( int i = 0; i < trackCount; i++ )
                 {
-                    t[ i ] = mc.谱面管理.轨道列表[ i ].轨道名称;
+                    t[ i ] = _主管理器.谱面管理.轨道列表[ i ].轨道名称;
                 }
 
                 dialog.生成轨道列表详情( t );
@@ -1223,14 +1223,14 @@ namespace DTXEditor.Source
                 }
 
                 int minM = dialog.是否选中小节范围指定复选框 ? dialog.小节范围开始编号 : 0;
-                int maxM = dialog.是否选中小节范围指定复选框 ? dialog.小节范围结束编号 : mc.谱面管理.获取最大小节编号();
+                int maxM = dialog.是否选中小节范围指定复选框 ? dialog.小节范围结束编号 : _主管理器.谱面管理.获取最大小节编号();
 
                 // The same rule applies to the measure range, whose full extent runs to the
                 // highest measure number.
                 if ( dialog.是否选中小节范围指定复选框 && minM < 0 && maxM < 0 )
                 {
                     minM = 0;
-                    maxM = mc.谱面管理.获取最大小节编号();
+                    maxM = _主管理器.谱面管理.获取最大小节编号();
                 }
 
                 if ( minM < 0 || maxM < 0 || minID < 0 || maxID < 0 )
@@ -1238,12 +1238,12 @@ namespace DTXEditor.Source
                     return;
                 }
 
-                this.mc.撤销重做管理.t开始事务记录();
+                this._主管理器.撤销重做管理.t开始事务记录();
 
                 int count = 0;
                 for ( int m = minM; m <= maxM; m++ )
                 {
-                    CC小节 小节 = mc.谱面管理.获取小节( m );
+                    CC小节 小节 = _主管理器.谱面管理.获取小节( m );
                     if ( 小节 == null )
                         continue;
 
@@ -1268,22 +1268,22 @@ namespace DTXEditor.Source
                         // Matches are added to the current selection. Notes that were already
                         // selected get no undo node, so undoing the search keeps them selected.
                         if ( !note.已选择 )
-                            mc.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, mco.音符选择Undo, mco.音符选择Redo, l, l ) );
+                            _主管理器.撤销重做管理.t添加节点( new CUndoRedoCell<CChipPositionUndoRedo>( null, _谱面管理.音符选择Undo, _谱面管理.音符选择Redo, l, l ) );
 
                         note.已选择 = true;
                         count++;
                     }
                 }
 
-                this.mc.撤销重做管理.t结束事务记录();
+                this._主管理器.撤销重做管理.t结束事务记录();
 
-                mc._主窗体.t设置UndoRedo的GUI启用禁用状态();
+                _主管理器._主窗体.t设置UndoRedo的GUI启用禁用状态();
 
-                this.mc._画布.InvalidateVisual();
+                this._主管理器._画布.InvalidateVisual();
 
                 if ( count > 0 )
                 {
-                    this.mc._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
+                    this._主管理器._主窗体.根据是否有选中的音符设置编辑GUI的启用或禁用();
                     MessageBox.Show( $"{count}{ResourceStrings.Lookup.DecryptString( -21037844 ^ -21039982 )}", ResourceStrings.Lookup.DecryptString( 1031075205 ^ -1892209546 ^ -1304178329 ), MessageBoxButton.OK, MessageBoxImage.Information );
                 }
                 else
@@ -1299,7 +1299,7 @@ namespace DTXEditor.Source
             // willReleaseAllSelected records that select-all was done only for the dialog, so a
             // cancel can restore the empty selection.
             bool willReleaseAllSelected = false;    // 原本没有选中的音符时先全选，对话框被取消时再取消全部选择。
-            if ( !mc.谱面管理.有选中的音符() )
+            if ( !_主管理器.谱面管理.有选中的音符() )
             {
                 选择所有音符();
                 willReleaseAllSelected = true;
@@ -1311,7 +1311,7 @@ namespace DTXEditor.Source
             // stays -1 and is passed as it is.
             bool locked = true;
 
-            foreach ( var kvp小节 in mc.谱面管理.小节字典 )
+            foreach ( var kvp小节 in _主管理器.谱面管理.小节字典 )
             {
                 var measure = kvp小节.Value;
                 foreach ( CC音符 note in measure.音符列表 )

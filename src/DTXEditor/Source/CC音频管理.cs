@@ -80,22 +80,22 @@ namespace DTXEditor.Source
             预加载音频($"25_", Path.Combine(当前目录, "音效", "hitsoundrightcymbal.ogg"));
         }
         /// <summary>
-        /// Loads one sample under key a into the shared mixer. Out f is true only when an exception
-        /// escapes the outer try or the mixer add fails; a duplicate key or a disposed manager
-        /// returns null with f still false. Parameter e is not read.
+        /// Loads one sample under key into the shared mixer. 是否加载失败 is true only when an
+        /// exception escapes the outer try or the mixer add fails; a duplicate key or a disposed
+        /// manager returns null with it still false. 是背景音乐 is not read.
         /// </summary>
-        private CCSound? 加载单个背景音频(string a, string b, bool e,out bool f)
+        private CCSound? 加载单个背景音频(string key, string 完整路径, bool 是背景音乐, out bool 是否加载失败)
         {
-            f = false;
+            是否加载失败 = false;
             CCSound 临时声音 = null!;
             try
             {
-                临时声音 = new CCSound(b);
-                临时声音.创建音频(b, 混音器句柄);
+                临时声音 = new CCSound(完整路径);
+                临时声音.创建音频(完整路径, 混音器句柄);
                 临时声音.nVolume = 100;
                 // Registering before the lock lets a concurrent loader with the same key lose here
                 // and free its own copy instead of overwriting the entry.
-                if (!_音频播放器.TryAdd(a, 临时声音))
+                if (!_音频播放器.TryAdd(key, 临时声音))
                 {
                     临时声音.释放资源(true);
                     return null;
@@ -107,24 +107,24 @@ namespace DTXEditor.Source
                     if (_已释放)
                     {
                         try { 临时声音.释放资源(true); } catch { }
-                        _音频播放器.TryRemove(a, out _);
+                        _音频播放器.TryRemove(key, out _);
                         return null;
                     }
 
                     try
                     {
-                        f = !临时声音.添加到混音器();
-                        if (f)
+                        是否加载失败 = !临时声音.添加到混音器();
+                        if (是否加载失败)
                         {
                             临时声音.释放资源(true);
-                            _音频播放器.TryRemove(a, out _);
+                            _音频播放器.TryRemove(key, out _);
                             return null;
                         }
                     }
                     catch (Exception)
                     {
                         try { 临时声音.释放资源(true); } catch { }
-                        _音频播放器.TryRemove(a, out _);
+                        _音频播放器.TryRemove(key, out _);
                         return null;
                     }
                 }
@@ -133,11 +133,11 @@ namespace DTXEditor.Source
             {
                 // Any exception thrown while creating or decoding counts as a load failure for the
                 // caller's success flag.
-                f = true;
+                是否加载失败 = true;
                 if (临时声音 != null)
                 {
                     try { 临时声音.释放资源(true); } catch { }
-                    _音频播放器.TryRemove(a, out _);
+                    _音频播放器.TryRemove(key, out _);
                 }
                 return null;
             }

@@ -174,9 +174,9 @@ public class DTX文件
       // 10. TryGetMeasureAndChannel undoes exactly these shifts for files whose first line
       // contains "Bemuse". Example: measure 4 becomes 26, and channel 17 becomes 27, written as
       // hex "1B".
-      var aaa = 小节编号 % 2 == 0 ? CC变换.小节编号转为三字符返回(小节编号 + 22) : CC变换.小节编号转为三字符返回(小节编号 + 20);
-      var ccc = 通道编号 % 2 == 0 ? CC变换.数值转为两位十六进制数(通道编号 + 16) : CC变换.数值转为两位十六进制数(通道编号 + 10);
-      return $"#{aaa}{ccc}:{数据}";
+      var 小节文字 = 小节编号 % 2 == 0 ? CC变换.小节编号转为三字符返回(小节编号 + 22) : CC变换.小节编号转为三字符返回(小节编号 + 20);
+      var 通道文字 = 通道编号 % 2 == 0 ? CC变换.数值转为两位十六进制数(通道编号 + 16) : CC变换.数值转为两位十六进制数(通道编号 + 10);
+      return $"#{小节文字}{通道文字}:{数据}";
    }
    /// <summary>
    /// Writes the song details block; TITLE is always written, with a placeholder when the title is

@@ -226,19 +226,19 @@ namespace DTXEditor.Source.Sound
                 return false;
             }
 
-            bool a1 = false;
-            bool a2 = false;
+            bool 歌曲流已添加 = false;
+            bool FX流已添加 = false;
             if (this.hBassSongStream != 0)
             {
-                a1 = Un4seen.Bass.AddOn.Mix.BassMix.BASS_Mixer_StreamAddChannel(this.hBassMixerRef, this.hBassSongStream, BASSFlag.BASS_STREAM_PRESCAN);
+                歌曲流已添加 = Un4seen.Bass.AddOn.Mix.BassMix.BASS_Mixer_StreamAddChannel(this.hBassMixerRef, this.hBassSongStream, BASSFlag.BASS_STREAM_PRESCAN);
             }
             if (this.hBassFxStream != 0)
             {
-                a2 = Un4seen.Bass.AddOn.Mix.BassMix.BASS_Mixer_StreamAddChannel(this.hBassMixerRef, this.hBassFxStream, BASSFlag.BASS_STREAM_PRESCAN);
+                FX流已添加 = Un4seen.Bass.AddOn.Mix.BassMix.BASS_Mixer_StreamAddChannel(this.hBassMixerRef, this.hBassFxStream, BASSFlag.BASS_STREAM_PRESCAN);
             }
             // Returns false only if both adds fail. In that case both streams are freed, so 创建音频
             // must run again before playback.
-            if ( (!a1) && (!a2) )   // 仅当所有songStream和fxStream失败时失败
+            if ( (!歌曲流已添加) && (!FX流已添加) )   // 仅当所有songStream和fxStream失败时失败
             {
                 if (this.hBassSongStream != 0)
                 {
