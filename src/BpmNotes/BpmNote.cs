@@ -5,14 +5,14 @@ namespace BpmNotes;
 
 internal class BpmNote : Note
 {
-    private float 倍速数;
+    private float BPM值;
 
     public BpmNote(uint tick, float bpm)
     {
         Channel = 2;
         Tick = tick;
         Span = 1;
-        倍速数 = bpm;
+        BPM值 = bpm;
         Kind = NoteKind.BPM;
     }
 
@@ -20,6 +20,6 @@ internal class BpmNote : Note
     {
         // Uses the same Tick*48/resolution scaling as positioned notes; a resolution of zero throws.
         int num = (int)(Tick * 48) / resolution;
-        mainWindow.主管理器.编辑模式管理.t配置BPM音符(num, 倍速数);
+        mainWindow.主管理器.编辑模式管理.t配置BPM音符(num, BPM值);
     }
 }

@@ -30,13 +30,13 @@ internal class ChunkParser
 
     public List<Note> Notes;
 
-    public float BaseTime;
+    public float InitialBpm;
 
     public string Label;
 
-    public int[] ByteCounts;
+    public int[] NoteCounts;
 
-    public int[] LevelCounts;
+    public int[] ChannelNoteCounts;
 
     public int Resolution;
 
@@ -65,13 +65,13 @@ internal class ChunkParser
 
         Sections = new List<MidiTrackReader>();
         Notes = new List<Note>();
-        // ByteCounts has one slot per possible byte value, 0 to 255.
-        ByteCounts = new int[256];
+        // NoteCounts has one slot per possible byte value, 0 to 255.
+        NoteCounts = new int[256];
         PendingNotes = new List<Note>();
 
-        BaseTime = 0f;
+        InitialBpm = 0f;
         LastPosition = 0;
-        LevelCounts = new int[17];
+        ChannelNoteCounts = new int[17];
         GridView = null;
         // One flag per channel index 0 to 63; only index 9 starts enabled.
         EnabledChannels = new bool[64];

@@ -62,17 +62,17 @@ namespace MidiParsing
                     int velocity = (int)this.Data[position + deltaLength + 2];
                     // Only a Note On with nonzero velocity becomes a note. Note Off (128–143) and
                     // Note On with velocity 0 are consumed but ignored. channel is 0–15 and
-                    // indexes LevelCounts and the grid rows.
+                    // indexes ChannelNoteCounts and the grid rows.
                     if (144<=status && status<=159 && velocity > 0 && noteNumber < 128)
                     {
                         int channel = status-144;
-                        this.Context.LevelCounts[channel]++;
+                        this.Context.ChannelNoteCounts[channel]++;
                         this.Context.Notes.Add(new PositionedNotes.PositionedNote(tick, noteNumber, velocity, channel));
                         // The per-note-number tally counts only channels whose grid row has this
                         // cell set to true.
                         if ((bool)this.Context.GridView.Rows[channel].Cells[ResourceStrings.Lookup.DecryptString(-1234296239 >> 4 ^ -77138391)].Value)
                         {
-                            this.Context.ByteCounts[noteNumber]++;
+                            this.Context.NoteCounts[noteNumber]++;
                         }
                     }
                     eventLength = 3;
@@ -159,18 +159,18 @@ namespace MidiParsing
                                 // For example, 500000 gives 60000000 / 500000 = 120.00 BPM,
                                 // rounded to 2 decimals.
                                 float bpm = (float)System.Math.Round(60.0 * System.Math.Pow(10.0, 6.0) / (double)ChunkParsing.ChunkParser.ReadBigEndianInt(this.Data, position + deltaLength + 3, 3), 2);
-                                // Only a tempo at tick 0 sets BaseTime. Every tempo, including
+                                // Only a tempo at tick 0 sets InitialBpm. Every tempo, including
                                 // that one, is also added as a BpmNote.
                                 if (tick == 0U)
                                 {
-                                    this.Context.BaseTime = bpm;
+                                    this.Context.InitialBpm = bpm;
                                 }
 
                                 eventLength = 6;
                                 this.Context.Notes.Add(new BpmNotes.BpmNote(tick, bpm));
                                 // Index 128 lies past the 0–127 note range and counts tempo and
                                 // time-signature events together.
-                                this.Context.ByteCounts[128]++;
+                                this.Context.NoteCounts[128]++;
                                 break;
                             }
                         case 88:
@@ -191,7 +191,7 @@ namespace MidiParsing
                                 this.Context.Label = ChunkParsing.ChunkParser.FormatBytes(Data, position + deltaLength + 3, 4);
                                 eventLength = 7;
                                 this.Context.Notes.Add(new PlaceholderNotes.PlaceholderNote(tick, numerator, denominator));
-                                this.Context.ByteCounts[128]++;
+                                this.Context.NoteCounts[128]++;
                                 break;
                             }
                         case 89:

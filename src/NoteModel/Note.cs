@@ -27,7 +27,7 @@ internal abstract class Note
 
     public int Span;
 
-    public int Measure;
+    public int NoteNumber;
 
     public bool 是否半身;
 
@@ -39,7 +39,7 @@ internal abstract class Note
 
     public int 净小节数;
 
-    public int Extra;
+    public int MidiChannel;
 
     public int Payload;
 
@@ -48,10 +48,10 @@ internal abstract class Note
     public abstract void Apply(MainWindow mainWindow, int resolution);
 
     /// <summary>
-    /// Joins Measure and 净小节数 with a separator string between them.
+    /// Joins NoteNumber and 净小节数 with a separator string between them.
     /// </summary>
     public string PositionText()
     {
-        return Measure + Lookup.DecryptString(-1856653402 ^ -1856658362) + 净小节数;
+        return NoteNumber + Lookup.DecryptString(-1856653402 ^ -1856658362) + 净小节数;
     }
 }

@@ -5,11 +5,11 @@ namespace PlaceholderNotes;
 
 internal class PlaceholderNote : Note
 {
-    public PlaceholderNote(uint tick, int payload, int parameter)
+    public PlaceholderNote(uint tick, int numerator, int denominator)
     {
         Tick = tick;
-        Payload = payload;
-        Parameter = parameter;
+        Payload = numerator;
+        Parameter = denominator;
         // This kind is stored as 小节 but Apply places nothing in the editor.
         Kind = NoteKind.小节;
     }

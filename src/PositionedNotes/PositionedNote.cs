@@ -7,9 +7,9 @@ internal class PositionedNote : Note
 {
     public PositionedNote(
         uint tick,
-        int measure,
-        int value,
-        int extra
+        int noteNumber,
+        int velocity,
+        int midiChannel
     )
     {
         // Every positioned note goes to channel 2 with span 1; 净小节数 is given the same value as
@@ -20,10 +20,10 @@ internal class PositionedNote : Note
         Span = 1;
         伴奏 = false;
 
-        Value = value;
-        净小节数 = value;
-        Extra = extra;
-        this.Measure = measure;
+        Value = velocity;
+        净小节数 = velocity;
+        MidiChannel = midiChannel;
+        this.NoteNumber = noteNumber;
     }
 
     public override void Apply(MainWindow mainWindow, int resolution)

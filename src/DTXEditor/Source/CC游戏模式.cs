@@ -22,7 +22,7 @@ namespace DTXEditor.Source
         private double 滚动位置Grid;        // 当前滚动位置（亚克）
         private double 网格Grid偏移;        // 当BPM变化时，调整网格Grid偏移以保持视觉流速不变
         private double 已演奏时间;          // 从头演奏到开始位置所经过的时间（秒）
-        private double 从中间开始演奏Grid;   // 背景音乐从中间开始播放的位置（秒）
+        private double 从中间开始演奏秒数;   // 背景音乐从中间开始播放的位置（秒）
         /// <summary>
         /// Speed in grid per second. 48 grid per beat, so BPM 60 gives 48.
         /// </summary>
@@ -110,7 +110,7 @@ namespace DTXEditor.Source
                     网格Grid偏移 = 0;
                     this.滚动位置Grid = 0;
                     已演奏时间 = 0;
-                    double 前面演奏的小节长度 = 0;
+                    double BGM开始时已演奏时间 = 0;
 
                     // Notes up to one beat (48 grid) past the requested position count as already
                     // played, matching the one-beat lead used by the play line during playback.
@@ -145,7 +145,7 @@ namespace DTXEditor.Source
                                     this.滚动位置Grid = 实际位置;
                                     // Record the time at which this BGM starts, so that the later
                                     // subtraction gives how far into the audio to seek.
-                                    前面演奏的小节长度 = 已演奏时间 + (this.滚动位置Grid - 网格Grid偏移)/当前BPM速度;
+                                    BGM开始时已演奏时间 = 已演奏时间 + (this.滚动位置Grid - 网格Grid偏移)/当前BPM速度;
                                     从中间播放BGM = true;
                                     中间演奏WAV编号 = 音符.值1至1295;
                                 }
@@ -164,7 +164,7 @@ namespace DTXEditor.Source
                     // BGM seek offset: seconds from the last BGM note before the start line to the
                     // start line. It stays equal to the whole elapsed time when no BGM note was
                     // passed.
-                    从中间开始演奏Grid = 已演奏时间 - 前面演奏的小节长度;
+                    从中间开始演奏秒数 = 已演奏时间 - BGM开始时已演奏时间;
                     // Play state is set only inside the completion callback. Until audio loading
                     // finishes, the game counts as not running, and the loading flag blocks a
                     // second start call instead.
@@ -178,7 +178,7 @@ namespace DTXEditor.Source
                         if (从中间播放BGM)
                         {
                             DTX文件.音符数据? WAV数据 = 主管理器.当前打开的文件.WAV列表.FirstOrDefault(x => x.音符编号 == 中间演奏WAV编号);
-                            Task.Run(() => 音频管理.从中间播放音频(中间演奏WAV编号.ToString(), 从中间开始演奏Grid, (int)(WAV数据?.音量 ?? 40), 播放速度倍数));
+                            Task.Run(() => 音频管理.从中间播放音频(中间演奏WAV编号.ToString(), 从中间开始演奏秒数, (int)(WAV数据?.音量 ?? 40), 播放速度倍数));
                         }
 
                         // From here on the speed includes the playback multiplier. Example: BPM

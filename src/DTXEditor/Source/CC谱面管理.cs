@@ -19,7 +19,7 @@ namespace DTXEditor.Source
 		private WriteableBitmap mBitmap背景図;
 		public Dictionary<Int32, float> BPM字典;
 		public Dictionary<Int32, CC小节> 小节字典;
-		private readonly List<CC轨道> 轨道字典;
+		private readonly List<CC轨道> m轨道列表;
 		/// <summary>
 		/// The default guide step is one sixteenth of a standard measure.
 		/// </summary>
@@ -34,10 +34,10 @@ namespace DTXEditor.Source
 			this.主管理器 = 主管理器;
 			BPM字典 = new Dictionary<int, float>();
 			小节字典 = new Dictionary<int, CC小节>();
-			轨道字典 = new List<CC轨道>();
+			m轨道列表 = new List<CC轨道>();
 		}
 		public WriteableBitmap 背景图像 { get => mBitmap背景図; set => mBitmap背景図 = value; }
-		public List<CC轨道> 轨道列表 { get => 轨道字典; }
+		public List<CC轨道> 轨道列表 { get => m轨道列表; }
 		public Int32 当前引导格一格的高度 { get => mt一格の高さ; set => mt一格の高さ = value; }
 		public Int32 当前乐谱下边开头的位置Grid { get => m現在の譜面先頭; set => m現在の譜面先頭 = value; }
 		public String 音频文件路径 { get => m音频文件路径; set => m音频文件路径 = value; }
@@ -762,7 +762,7 @@ namespace DTXEditor.Source
 			CC音符 音符 = this.获取指定位置的音符( 变更前.小节编号0至, 变更前.轨道编号0至, 变更前.位置Grid );
 
 			if ( 音符 != null ) {
-				音符.通道编号00至FF = ( 音符.是里面 ) ? this.轨道字典[ 音符.轨道编号0至 ].通道编号_表00至FF : this.轨道字典[ 音符.轨道编号0至 ].通道编号_里00至FF;
+				音符.通道编号00至FF = ( 音符.是里面 ) ? this.m轨道列表[ 音符.轨道编号0至 ].通道编号_表00至FF : this.m轨道列表[ 音符.轨道编号0至 ].通道编号_里00至FF;
 				音符.是里面 = !音符.是里面;
 				this.主管理器.需要保存 = true;
 				this.主管理器._画布.InvalidateVisual();
@@ -771,7 +771,7 @@ namespace DTXEditor.Source
 		public void 音符表里反转Undo( CChipPositionUndoRedo 变更前, CChipPositionUndoRedo 变更后 ) {
 			CC音符 音符 = this.获取指定位置的音符( 变更前.小节编号0至, 变更前.轨道编号0至, 变更前.位置Grid );
 			if ( 音符 != null ) {
-				音符.通道编号00至FF = ( 音符.是里面 ) ? this.轨道字典[ 音符.轨道编号0至 ].通道编号_表00至FF : this.轨道字典[ 音符.轨道编号0至 ].通道编号_里00至FF;
+				音符.通道编号00至FF = ( 音符.是里面 ) ? this.m轨道列表[ 音符.轨道编号0至 ].通道编号_表00至FF : this.m轨道列表[ 音符.轨道编号0至 ].通道编号_里00至FF;
 				音符.是里面 = !音符.是里面;
 				this.主管理器.需要保存 = true;
 				this.主管理器._画布.InvalidateVisual();

@@ -415,14 +415,14 @@ public class C主管理器 : IDisposable
         撤销重做管理.t开始事务记录();
         // The first argument carries the current scale and the second the new one, and they are
         // given to the command in that order, so undo restores the current value.
-        CBarUndoRedo CBarUndoRedo新 = new(小节.小节编号0至3599, 小节.小节缩放);
-        CBarUndoRedo CBarUndoRedo旧 = new(小节.小节编号0至3599, 倍率);
+        CBarUndoRedo CBarUndoRedo旧 = new(小节.小节编号0至3599, 小节.小节缩放);
+        CBarUndoRedo CBarUndoRedo新 = new(小节.小节编号0至3599, 倍率);
         撤销重做管理.t添加节点(new CUndoRedoCell<CBarUndoRedo>(
             null,
             谱面管理.t小节长度变更Undo,
             谱面管理.t小节长度变更Redo,
-            CBarUndoRedo新,
-            CBarUndoRedo旧));
+            CBarUndoRedo旧,
+            CBarUndoRedo新));
         小节.小节缩放 = 倍率;
         小节.基础节拍 = 基础节拍;
 

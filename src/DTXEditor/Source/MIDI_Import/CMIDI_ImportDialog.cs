@@ -140,11 +140,11 @@ namespace DTXEditor.Source.MIDI_Import
 			_解析器.ParseSections();
 			for ( int i = 0; i < 16; i++ )
 			{
-				_通道列表.Rows[ i ].Cells[ "音符数" ].Value = _解析器.LevelCounts[ i ];
+				_通道列表.Rows[ i ].Cells[ "音符数" ].Value = _解析器.ChannelNoteCounts[ i ];
 			}
 			for ( int i = 0; i < 128; i++ )
 			{
-				_分配列表.Rows[ i ].Cells[ "音符数" ].Value = _解析器.ByteCounts[ i ];
+				_分配列表.Rows[ i ].Cells[ "音符数" ].Value = _解析器.NoteCounts[ i ];
 			}
 		}
 
@@ -163,12 +163,11 @@ namespace DTXEditor.Source.MIDI_Import
 			{
 				if ( 音符 is PositionedNote )
 				{
-					// A positioned note holds the MIDI note number in Measure and the channel in Extra.
-					if ( !( _通道列表.Rows[ 音符.Extra ].Cells[ 导入列名 ].Value is true ) )
+					if ( !( _通道列表.Rows[ 音符.MidiChannel ].Cells[ 导入列名 ].Value is true ) )
 					{
 						continue;
 					}
-					var 单元格 = _分配列表.Rows[ 音符.Measure ].Cells;
+					var 单元格 = _分配列表.Rows[ 音符.NoteNumber ].Cells;
 					int 轨道 = 谱面管理.获取轨道编号从名称( 单元格[ "轨道" ].Value as string ?? "" );
 					int 编号 = CC变换.两位三十六进制转整数( 单元格[ "音符编号" ].Value as string ?? "" );
 					if ( 轨道 < 0 || 编号 < 1 )
