@@ -137,7 +137,7 @@ namespace DTXEditor.Source
                                     // This speed ignores 播放速度倍数 because the elapsed time here is
                                     // chart time. The multiplier is applied only once playback
                                     // actually starts.
-                                    当前BPM速度 = 48 * (音符.值 / 60);
+                                    当前BPM速度 = 误差修正值 * (音符.值 / 60);
 
                                 }
                                 else if (音符[EChannel.BGM])
@@ -277,7 +277,7 @@ namespace DTXEditor.Source
             dc.DrawLine(频谱起始线 , new Point(0, 可视区域.Height - 误差修正值  * CC小节.一格的高度Dot), new Point(可视区域.Width , 可视区域.Height - 误差修正值* CC小节.一格的高度Dot));
 
             // 绘制轨道顶部名称区域
-            Rect 轨道顶部Rect = new Rect(0, 0, 可视区域.Width, 10);
+            Rect 轨道顶部Rect = new Rect(0, 0, 可视区域.Width, CC谱面管理.轨道分配音符显示高度点);
             LinearGradientBrush 背景渐变 = new LinearGradientBrush(
                     Color.FromArgb(255, 0, 0, 100), // 暗蓝色
                     Color.FromArgb(255, 100, 100, 255), // 亮蓝色

@@ -83,7 +83,7 @@ namespace DTXEditor.Source
 					if (s != null) {
 						Int32 num2 = this.获取小节网格顶部位置(i);
 						foreach (CC音符 chChip in s.音符列表) {
-							if (chChip.通道编号00至FF == ((Int32)0x08) && num2 + chChip.位置Grid <= 网格顶部位置) {
+							if (chChip[EChannel.BPMEx] && num2 + chChip.位置Grid <= 网格顶部位置) {
 								num = (Decimal)chChip.值;
 							}
 						}
@@ -554,9 +554,9 @@ namespace DTXEditor.Source
 		public Boolean 是可演奏音符( CC音符 音符 ) {
 			return 
 				this.是鼓音符( 音符 ) || 
-				( 音符.通道编号00至FF == ((Int32)0x03) ) ||		// BPM
-				( 音符.通道编号00至FF == ((Int32)0x08) ) ||		// BPMEx
-				( 音符.通道编号00至FF == ((Int32)0x01) );		// BGM
+				音符[ EChannel.BPM ] ||
+				音符[ EChannel.BPMEx ] ||
+				音符[ EChannel.BGM ];
 		}
 
 		/// <summary>

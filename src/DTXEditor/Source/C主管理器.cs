@@ -342,8 +342,8 @@ public class C主管理器 : IDisposable
             // Bar lengths are handled in grid units of 192 per scale of 1.0, rounded to the
             // nearest unit. For example, 0.75 gives 144, and a change from 1.0 to 0.75 gives a
             // difference of 48.
-            var n从 = (int)(小节.小节缩放 * 192f + 0.5);
-            var n到 = (int)(倍率 * 192f + 0.5);
+            var n从 = (int)(小节.小节缩放 * CC小节.标准高度Grid + 0.5);
+            var n到 = (int)(倍率 * CC小节.标准高度Grid + 0.5);
             var 差分 = n从 - n到;
 
             t小节长度更改_小节单位(i, 倍率, 基础节拍);

@@ -371,7 +371,7 @@ public class DTX文件
       {
          foreach (var cc音符 in keyValuePair.Value.音符列表)
          {
-            if (cc音符.通道编号00至FF == 8 && bpmTable.ContainsKey(cc音符.值1至1295))
+            if (cc音符[EChannel.BPMEx] && bpmTable.ContainsKey(cc音符.值1至1295))
             {
                usedBpms[cc音符.值1至1295] = bpmTable[cc音符.值1至1295];
             }
@@ -478,7 +478,7 @@ public class DTX文件
                      // Channel 3 holds a raw hex value per slot. Other channels are written in
                      // base 36 with 2 added; ParseNotesLine subtracts 2 only when the file is in
                      // Bemuse format.
-                     stringBuilder.Append((channel == 3) ? CC变换.数值转为两位十六进制数(grid[l, 0]) : CC变换.数值转为两位三十六进制数(grid[l, 0] + 2));
+                     stringBuilder.Append((channel == (int)EChannel.BPM) ? CC变换.数值转为两位十六进制数(grid[l, 0]) : CC变换.数值转为两位三十六进制数(grid[l, 0] + 2));
                   }
                   writer.WriteLine(构造源代码行(cc小节.小节编号0至3599, channel, stringBuilder.ToString()));
                }
@@ -496,7 +496,7 @@ public class DTX文件
             var cc音符 = cc小节.音符列表[i];
             // Resolves the id of a channel 8 note to its actual tempo from the #BPMxx table. Ids
             // missing from the table leave 值 unchanged.
-            if (cc音符.通道编号00至FF == 8)
+            if (cc音符[EChannel.BPMEx])
             {
                if (bpmTable.TryGetValue(cc音符.值1至1295, out float value))
                {
@@ -506,9 +506,9 @@ public class DTX文件
             // A direct-value note (channel 3) becomes a channel 8 note that references a table
             // entry. It is stored under the first free id from 1 to 1295. If every id is taken,
             // 值1至1295 keeps the original raw value.
-            if (cc音符.通道编号00至FF == 3)
+            if (cc音符[EChannel.BPM])
             {
-               cc音符.通道编号00至FF = 8;
+               cc音符.通道编号00至FF = (int)EChannel.BPMEx;
                cc音符.值 = cc音符.值1至1295;
                cc音符.是里面 = false;
                for (int j = 1; j <= 1295; j++)
@@ -845,7 +845,7 @@ public class DTX文件
       }
       // Key is measure*192 + position, so each measure spans 192 ticks. Dictionary.Add throws if
       // two TICK lines give the same measure and position.
-      dic附加BPM.Add(measure * 192 + position, (float)result);
+      dic附加BPM.Add(measure * CC小节.标准高度Grid + position, (float)result);
       return true;
    }
    /// <summary>
@@ -894,7 +894,7 @@ public class DTX文件
          int resolution = text.Length / 2;
          for (int i = 0; i < resolution; i++)
          {
-            int noteValue = channel == 3 ? CC变换.两位十六进制转整数(text.Substring(i * 2, 2)) : (CC变换.两位三十六进制转整数(text.Substring(i * 2, 2)) - (b巴奇备份文件 ? 2 : 0));
+            int noteValue = channel == (int)EChannel.BPM ? CC变换.两位十六进制转整数(text.Substring(i * 2, 2)) : (CC变换.两位三十六进制转整数(text.Substring(i * 2, 2)) - (b巴奇备份文件 ? 2 : 0));
             // A zero slot marks "no note" and is skipped. After the Bemuse shift by 2, ids of 2 or
             // less also fall out.
             if (noteValue > 0)
@@ -912,7 +912,7 @@ public class DTX文件
                {
                   // The slot index is converted to the same 192-per-measure tick key. Example:
                   // measure 2, resolution 4, slot 1 gives 384 + 48 = 432.
-                  if (dic附加BPM.TryGetValue(measure * 192 + i * 192 / resolution, out float bpm))
+                  if (dic附加BPM.TryGetValue(measure * CC小节.标准高度Grid + i * CC小节.标准高度Grid / resolution, out float bpm))
                   {
                      cc2.值 = bpm;
                   }
