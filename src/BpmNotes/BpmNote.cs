@@ -19,7 +19,6 @@ internal class BpmNote : Note
     public override void Apply(MainWindow mainWindow, int resolution)
     {
         // Uses the same Tick*48/resolution scaling as positioned notes; a resolution of zero throws.
-        int num = (int)(Tick * 48) / resolution;
-        mainWindow.主管理器.编辑模式管理.t配置BPM音符(num, BPM值);
+        mainWindow.主管理器.编辑模式管理.t配置BPM音符((int)(Tick * 48) / resolution, BPM值);
     }
 }

@@ -42,7 +42,7 @@ namespace MidiParsing
                 {
                     break;
                 }
-                int status = (int)this.Data[position + deltaLength];
+                int status = this.Data[position + deltaLength];
                 eventLength = 3;
                 // A data byte appeared where a status byte was expected, so the previous status is
                 // reused (running status). position steps back one so the fixed offsets below
@@ -58,8 +58,8 @@ namespace MidiParsing
                     {
                         break;
                     }
-                    int noteNumber = (int)this.Data[position + deltaLength + 1];
-                    int velocity = (int)this.Data[position + deltaLength + 2];
+                    int noteNumber = this.Data[position + deltaLength + 1];
+                    int velocity = this.Data[position + deltaLength + 2];
                     // Only a Note On with nonzero velocity becomes a note. Note Off (128–143) and
                     // Note On with velocity 0 are consumed but ignored. channel is 0–15 and
                     // indexes ChannelNoteCounts and the grid rows.
@@ -83,8 +83,8 @@ namespace MidiParsing
                     {
                         break;
                     }
-                    int data1 = (int)this.Data[position + deltaLength + 1];
-                    int data2 = (int)this.Data[position + deltaLength + 2];
+                    int data1 = this.Data[position + deltaLength + 1];
+                    int data2 = this.Data[position + deltaLength + 2];
                     eventLength = 3;
                     if (status >= 192 && status <= 223)
                     {
@@ -111,7 +111,7 @@ namespace MidiParsing
                     {
                         break;
                     }
-                    int metaType = (int)this.Data[position + deltaLength + 1];
+                    int metaType = this.Data[position + deltaLength + 1];
                     uint metaLength = 0U;
                     switch (metaType)
                     {
@@ -158,7 +158,7 @@ namespace MidiParsing
                                 // The tempo meta holds microseconds per quarter note in 3 bytes.
                                 // For example, 500000 gives 60000000 / 500000 = 120.00 BPM,
                                 // rounded to 2 decimals.
-                                float bpm = (float)System.Math.Round(60.0 * System.Math.Pow(10.0, 6.0) / (double)ChunkParsing.ChunkParser.ReadBigEndianInt(this.Data, position + deltaLength + 3, 3), 2);
+                                float bpm = (float)System.Math.Round(60.0 * System.Math.Pow(10.0, 6.0) / ChunkParsing.ChunkParser.ReadBigEndianInt(this.Data, position + deltaLength + 3, 3), 2);
                                 // Only a tempo at tick 0 sets InitialBpm. Every tempo, including
                                 // that one, is also added as a BpmNote.
                                 if (tick == 0U)
@@ -180,13 +180,13 @@ namespace MidiParsing
                                     eventLength = 0;
                                     break;
                                 }
-                                int numerator = (int)this.Data[(position + deltaLength + 3)];
-                                int denominator = (int)this.Data[(position + deltaLength + 4)];
+                                int numerator = this.Data[(position + deltaLength + 3)];
+                                int denominator = this.Data[(position + deltaLength + 4)];
                                 // The denominator is stored as a power of two. Byte 3 gives 8, so
                                 // 6/8 is stored as 6, 3.
-                                denominator = (int)System.Math.Pow(2.0, (double)denominator);
-                                int clocksPerClick = (int)this.Data[position + deltaLength + 5];
-                                int thirtySecondsPerQuarter = (int)this.Data[position + deltaLength + 6];
+                                denominator = (int)System.Math.Pow(2.0, denominator);
+                                int clocksPerClick = this.Data[position + deltaLength + 5];
+                                int thirtySecondsPerQuarter = this.Data[position + deltaLength + 6];
 
                                 this.Context.Label = ChunkParsing.ChunkParser.FormatBytes(Data, position + deltaLength + 3, 4);
                                 eventLength = 7;
@@ -232,7 +232,7 @@ namespace MidiParsing
                     break;
                 }
                 retLen++;
-                uint current = (uint)this.Data[startIndex + i];
+                uint current = this.Data[startIndex + i];
                 varlen <<= 7;
                 varlen += (current & 127U);
                 if (current < 128U)
@@ -256,9 +256,8 @@ namespace MidiParsing
         /// least 8 bytes. The low nibble of byte 5 is the channel. A value of 1 or 2 enables the
         /// channel and 0 disables it.
         /// </summary>
-        private void ApplyRhythmPartSysEx(int iSrcPos, int iBeforeEventLen)
+        private void ApplyRhythmPartSysEx(int pos, int iBeforeEventLen)
         {
-            int pos = iSrcPos;
             if (!this.HasBytes(pos, 8))
             {
                 return;
@@ -269,12 +268,12 @@ namespace MidiParsing
                 {
                     if (this.Data[pos + 7] == 1 || this.Data[pos + 7] == 2)
                     {
-                        int channel = (int)(this.Data[pos + 5] & 15);
+                        int channel = this.Data[pos + 5] & 15;
                         this.Context.EnabledChannels[channel] = true;
                     }
                     else if (this.Data[pos + 7] == 0)
                     {
-                        int channel = (int)(this.Data[pos + 5] & 15);
+                        int channel = this.Data[pos + 5] & 15;
                         this.Context.EnabledChannels[channel] = false;
                     }
                 }
@@ -283,8 +282,8 @@ namespace MidiParsing
                 // in range.
                 if (this.Data[pos + 4] == 64 && (this.Data[pos + 5] & 240) == 16 && this.Data[pos + 6] == 2)
                 {
-                    int sourceChannel = (int)(this.Data[pos + 5] & 15);
-                    int targetChannel = (int)this.Data[pos + 7];
+                    int sourceChannel = this.Data[pos + 5] & 15;
+                    int targetChannel = this.Data[pos + 7];
                     if (targetChannel < 16 && this.Context.EnabledChannels[sourceChannel])
                     {
                         this.Context.EnabledChannels[targetChannel] = true;

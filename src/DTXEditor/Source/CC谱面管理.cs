@@ -113,7 +113,7 @@ namespace DTXEditor.Source
 		/// </summary>
 		public Int32 获取网格顶部基础节拍( Int32 网格顶部位置 ) {
 			// Falls back to 8 when the position is outside every measure.
-			Int32 num =(Int32)0x08;
+			Int32 num = 0x08;
 			CC小节 n = this.获取网格顶部小节(网格顶部位置);
 			if (n != null) {
 				num = n.基础节拍;

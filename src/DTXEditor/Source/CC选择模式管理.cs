@@ -842,7 +842,7 @@ namespace DTXEditor.Source
                 CC音符 tempNote = new CC音符();
                 tempNote.复制自( note );
 
-                tempNote.位置Grid = (int)measurePosition;
+                tempNote.位置Grid = measurePosition;
                 motherMeasure.音符列表.Remove( note );
                 prevMeasure.音符列表.Add( tempNote );
             }
@@ -868,13 +868,13 @@ namespace DTXEditor.Source
                 CC音符 tempNote = new CC音符();
                 tempNote.复制自( note );
 
-                tempNote.位置Grid = (int)measurePosition;
+                tempNote.位置Grid = measurePosition;
                 motherMeasure.音符列表.Remove( note );
                 nextMeasure.音符列表.Add( tempNote );
             }
             else                                 // 当前正在遍历的小节范围内执行的移动
             {
-                note.位置Grid = (int)measurePosition;
+                note.位置Grid = measurePosition;
             }
             this._主管理器.需要保存 = true;
         }//执行小节内音符的上下移动 函数
@@ -911,9 +911,9 @@ namespace DTXEditor.Source
                         if ( futureMeasure != null )
                         {
                             originMeasure.音符列表.RemoveAt( i );
-                            n.轨道编号0至 = (int)futureTrack;
+                            n.轨道编号0至 = futureTrack;
                             n.通道编号00至FF = n.是里面 ? _谱面管理.轨道列表[ futureTrack ].通道编号_里00至FF : _谱面管理.轨道列表[ futureTrack ].通道编号_表00至FF;
-                            n.位置Grid = (int)futureMeasurePosition;
+                            n.位置Grid = futureMeasurePosition;
                             futureMeasure.音符列表.Add( n );
 
                             break;
@@ -952,9 +952,9 @@ namespace DTXEditor.Source
                         if ( futureMeasure != null )
                         {
                             originMeasure.音符列表.RemoveAt( i );
-                            n.轨道编号0至 = (int)futureTrack;
+                            n.轨道编号0至 = futureTrack;
                             n.通道编号00至FF = n.是里面 ? _谱面管理.轨道列表[ futureTrack ].通道编号_里00至FF : _谱面管理.轨道列表[ futureTrack ].通道编号_表00至FF;
-                            n.位置Grid = (int)futureMeasurePosition;
+                            n.位置Grid = futureMeasurePosition;
                             futureMeasure.音符列表.Add( n );
 
                             break;

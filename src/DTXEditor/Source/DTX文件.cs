@@ -426,7 +426,7 @@ public class DTX文件
             }
          }
          // The grid has one row per slot of the measure's scaled grid height. A note's 位置Grid must
-         // be below that height, or the write at line 412 throws.
+         // be below that height, or the write below throws.
          int[,] grid = new int[cc小节.乘上倍率之后的Grid高度, 2];
          foreach (int channel in channels)
          {

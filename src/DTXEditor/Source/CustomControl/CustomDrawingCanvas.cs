@@ -123,14 +123,11 @@ namespace DTXEditor.Source.CustomControl
             if (主管理器 == null || 垂直滚动条 == null) { return; }
             if (this.ActualWidth <= 0 || this.ActualHeight <= 0) { return; }
 
-            double HwidthForFix = (double)(this.ActualWidth);
-            double HValidwth = this.ActualWidth;
-
             Rect rect = new Rect
             {
                 X = 0,
                 Y = 0,
-                Width = (HValidwth > HwidthForFix ? HwidthForFix : HValidwth),
+                Width = this.ActualWidth,
                 Height = this.ActualHeight
             };
 

@@ -313,7 +313,7 @@ public partial class FileAndNotePropertiesControl : UserControl, INotifyProperty
 
         // 音符值 is one-based; if it matches no slot, for example 0 or above 36, the first slot is
         // selected.
-        编号列表选中项 = 音符编号选项.FirstOrDefault(item => item.Value.ToString() == (音符值 - 1).ToString())
+        编号列表选中项 = 音符编号选项.FirstOrDefault(item => item.Value == 音符值 - 1)
                          ?? 音符编号选项.FirstOrDefault();
 
         if (编号列表选中项 != null)

@@ -27,15 +27,12 @@ namespace DTXEditor.Source.CustomControl
         // 剪切
         private void 剪切Manual(object sender, RoutedEventArgs e)
         {
-            // The stored mouse position is read here but not used; cut acts on the current
-            // selection regardless of where the menu was opened.
-            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
+            // Cut acts on the current selection regardless of where the menu was opened.
             mainWindow.主管理器.谱面_剪切();
         }
         // 复制
         private void 复制Manual(object sender, RoutedEventArgs e)
         {
-            var mouseScreenPosition = mainWindow.主管理器.選択模式打开上下文菜单时的鼠标位置;
             mainWindow.主管理器.谱面_复制();
         }
         // 粘贴

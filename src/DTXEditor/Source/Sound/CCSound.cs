@@ -338,10 +338,9 @@ namespace DTXEditor.Source.Sound
             // 位置（秒）→ Mixer中的位置指定
             if (this.hBassSongStream != 0)
             {
-                double num = 时间_秒;
                 // Seconds are converted to bytes using the current handle's format. For example,
                 // 2.5 s on a 44100 Hz stereo float stream is 2.5 × 44100 × 2 × 4 = 882000 bytes.
-                BassMix.BASS_Mixer_ChannelSetPosition(this.hBassStream, Bass.BASS_ChannelSeconds2Bytes(hBassStream, num), BASSMode.BASS_POS_BYTE); // 将秒换算为字节后设置位置
+                BassMix.BASS_Mixer_ChannelSetPosition(this.hBassStream, Bass.BASS_ChannelSeconds2Bytes(hBassStream, 时间_秒), BASSMode.BASS_POS_BYTE); // 将秒换算为字节后设置位置
             }
         }
 

@@ -168,11 +168,11 @@ public class CCSoundDeviceASIO : ISoundDevice, IDisposable
         int bytesPerSample = 2;
         // For example, 2 channels × 2 bytes = 4 bytes per frame. At 44100 Hz that gives 176400
         // bytes per second.
-        long bytesPerFrame = (long)channelInfo.chans * (long)bytesPerSample;
+        long bytesPerFrame = (long)channelInfo.chans * bytesPerSample;
         bytesPerSecond = bytesPerFrame * channelInfo.freq;
         // The buffer length is given to ASIO in samples. For example, 10 ms at 48000 Hz is 480
         // samples.
-        if (!BassAsio.BASS_ASIO_Start((int)((double)bufferSizeMs * _sampleRate / 1000.0)))
+        if (!BassAsio.BASS_ASIO_Start((int)(bufferSizeMs * _sampleRate / 1000.0)))
         {
             Bass.BASS_StreamFree(mixerHandle);
             Bass.BASS_StreamFree(outputMixerHandle);
@@ -184,7 +184,7 @@ public class CCSoundDeviceASIO : ISoundDevice, IDisposable
         // The requested size is replaced by the driver's reported output latency, converted back
         // to ms. For example, 512 samples at 48000 Hz gives 10 ms.
         int latency = BassAsio.BASS_ASIO_GetLatency(input: false);
-        bufferSizeMs = (int)((double)latency * 1000.0 / _sampleRate);
+        bufferSizeMs = (int)(latency * 1000.0 / _sampleRate);
     }
 
     /// <summary>

@@ -85,7 +85,7 @@ public class CCSoundDeviceWASAPI : ISoundDevice, IDisposable
         set
         {
             // For example, 150 gives 1.0 and -20 gives 0.0.
-            float volume = Math.Clamp((float)value / 100f, 0f, 1f);
+            float volume = Math.Clamp(value / 100f, 0f, 1f);
             Bass.BASS_ChannelSetAttribute(outputMixerHandle, BASSAttribute.BASS_ATTRIB_VOL, volume);
         }
     }
@@ -133,7 +133,7 @@ public class CCSoundDeviceWASAPI : ISoundDevice, IDisposable
             float period = ((deviceInfo != null) ? deviceInfo.minperiod : 0.005f);
             // AUTOFORMAT lets WASAPI pick a supported format. The actual rate and channel count
             // are then read from GetInfo.
-            if (!BassWasapi.BASS_WASAPI_Init(outputDevice, 0, 0, BASSWASAPIInit.BASS_WASAPI_AUTOFORMAT | BASSWASAPIInit.BASS_WASAPI_BUFFER, (float)bufferSizeMs / 1000f, period, wasapiProc, IntPtr.Zero))
+            if (!BassWasapi.BASS_WASAPI_Init(outputDevice, 0, 0, BASSWASAPIInit.BASS_WASAPI_AUTOFORMAT | BASSWASAPIInit.BASS_WASAPI_BUFFER, bufferSizeMs / 1000f, period, wasapiProc, IntPtr.Zero))
             {
                 BASSError error = Bass.BASS_ErrorGetCode();
                 Bass.BASS_Free();
@@ -180,7 +180,7 @@ public class CCSoundDeviceWASAPI : ISoundDevice, IDisposable
 
             BASS_CHANNELINFO channelInfo = Bass.BASS_ChannelGetInfo(mixerHandle);
             int bytesPerSample = 4;
-            long bytesPerFrame = (long)channelInfo.chans * (long)bytesPerSample;
+            long bytesPerFrame = (long)channelInfo.chans * bytesPerSample;
             bytesPerSecond = bytesPerFrame * channelInfo.freq;
             // A zero rate would make the ms conversions below divide by zero.
             if (bytesPerSecond == 0L)
