@@ -273,8 +273,8 @@ namespace DTXEditor.Source
 
                 当前总偏移量 += 小节高度;
             }
-            Pen 频谱起始线 = new Pen(Brushes.Red, 2);
-            dc.DrawLine(频谱起始线 , new Point(0, 可视区域.Height - 误差修正值  * CC小节.一格的高度Dot), new Point(可视区域.Width , 可视区域.Height - 误差修正值* CC小节.一格的高度Dot));
+            Pen 演奏线 = new Pen(Brushes.Red, 2);
+            dc.DrawLine(演奏线 , new Point(0, 可视区域.Height - 误差修正值  * CC小节.一格的高度Dot), new Point(可视区域.Width , 可视区域.Height - 误差修正值* CC小节.一格的高度Dot));
 
             // 绘制轨道顶部名称区域
             Rect 轨道顶部Rect = new Rect(0, 0, 可视区域.Width, CC谱面管理.轨道分配音符显示高度点);

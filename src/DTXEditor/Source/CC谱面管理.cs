@@ -984,15 +984,15 @@ namespace DTXEditor.Source
 		}
 
 		private void 背景バンドビットマップを作成する() {
-			Int32 泳動幅Dot = 0;
+			Int32 轨道总宽度Dot = 0;
 			foreach ( CC轨道 トラック in this.轨道列表 ) {
-				泳動幅Dot += トラック.宽度点;
+				轨道总宽度Dot += トラック.宽度点;
 			}
 			// A one-pixel-tall strip as wide as all tracks together, holding each track's
 			// background colour across its width. The stride is the width times 4 bytes.
-			mBitmap背景図 = new WriteableBitmap( 泳動幅Dot, 1, 96, 96, System.Windows.Media.PixelFormats.Pbgra32, null );
+			mBitmap背景図 = new WriteableBitmap( 轨道总宽度Dot, 1, 96, 96, System.Windows.Media.PixelFormats.Pbgra32, null );
 
-			Int32[] pixels = new Int32[ 泳動幅Dot ];
+			Int32[] pixels = new Int32[ 轨道总宽度Dot ];
 			Int32 pos = 0;
 			foreach ( CC轨道 トラック in this.轨道列表 ) {
 				Color col = トラック.背景颜色;
@@ -1004,7 +1004,7 @@ namespace DTXEditor.Source
 				pos += トラック.宽度点;
 			}
 
-			mBitmap背景図.WritePixels( new Int32Rect( 0, 0, 泳動幅Dot, 1 ), pixels, 泳動幅Dot * 4, 0 );
+			mBitmap背景図.WritePixels( new Int32Rect( 0, 0, 轨道总宽度Dot, 1 ), pixels, 轨道总宽度Dot * 4, 0 );
 
 			// The canvas width follows the total track width, so collapsing tracks narrows it.
 			this.主管理器._画布.Width = mBitmap背景図.PixelWidth;

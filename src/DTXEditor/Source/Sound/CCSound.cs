@@ -61,7 +61,7 @@ namespace DTXEditor.Source.Sound
         /// <summary>
         /// true时通过Tempo改变播放速度，false时通过采样率改变
         /// </summary>
-        private bool bUseOSTimer;
+        private bool b用Tempo改变速度;
         /// <summary>
         /// 播放音量(%)
         /// </summary>
@@ -112,15 +112,15 @@ namespace DTXEditor.Source.Sound
                         int channel = this.hBassStream;
                         // Tempo is a percent change: speed 1.5 gives 50 and speed 0.5 gives -50.
                         // In the FREQ branch, speed 1.5 on a 44100 Hz source gives 66150.
-                        if (this.bUseOSTimer)
+                        if (this.b用Tempo改变速度)
                         {
-                            // 仅在bUseOSTimer=true时才有效
+                            // 仅在b用Tempo改变速度=true时才有效
                             Bass.BASS_ChannelSetAttribute(channel, BASSAttribute.BASS_ATTRIB_TEMPO, (float)(this.dbFXPlaySpeed * 100.0 - 100.0));  // -95%～5000%
                         }
                         else
                         {
                             // 通过改变采样率改变播放速度
-                            // 仅在bUseOSTimer=false时有效，本类未使用。
+                            // 仅在b用Tempo改变速度=false时有效，本类未使用。
                             Bass.BASS_ChannelSetAttribute(channel, BASSAttribute.BASS_ATTRIB_FREQ, (float)(this.dbFXPlaySpeed * this.FX加工前の音本来のサンプリングレート));  // 100～100000
                         }
                         // A switch between the original and the tempo stream hands the volume on,
@@ -161,7 +161,7 @@ namespace DTXEditor.Source.Sound
             this.nVolumeValue = 100;
             this.dbFXPlaySpeed = 1.0;
             this.b再生速度の倍率が1倍 = true;
-            this.bUseOSTimer = true;
+            this.b用Tempo改变速度 = true;
         }
 
         /// <summary>
